@@ -1,0 +1,14 @@
+using UnityEngine;
+
+public class UIMarketing : MonoBehaviour
+{
+    void Start()
+    {
+
+    }
+
+    void Update()
+    {
+        
+    }
+}
