@@ -1,0 +1,270 @@
+// Stand-in for Unity's Camera and Canvas. Projections (world to screen and viewport, screen point to
+// ray) are computed for real from the transform, field of view and the stand-in Screen; rendering
+// itself is plain: Render only runs the command buffers' recorded steps, nothing is drawn.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using UnityEngine.Hosting;
+using UnityEngine.Rendering;
+
+namespace UnityEngine
+{
+    public enum RenderingPath
+    {
+        UsePlayerSettings = -1,
+        VertexLit = 0,
+        Forward = 1,
+        DeferredLighting = 2,
+        DeferredShading = 3
+    }
+
+    [Flags]
+    public enum StereoTargetEyeMask
+    {
+        None = 0,
+        Left = 1,
+        Right = 2,
+        Both = 3
+    }
+
+    public enum CameraClearFlags
+    {
+        Skybox = 1,
+        Color = 2,
+        SolidColor = 2,
+        Depth = 3,
+        Nothing = 4
+    }
+
+    public enum RenderMode
+    {
+        ScreenSpaceOverlay = 0,
+        ScreenSpaceCamera = 1,
+        WorldSpace = 2
+    }
+
+    public sealed class Camera : Behaviour
+    {
+        public delegate void CameraCallback(Camera cam);
+
+        public static CameraCallback onPreCull;
+        public static CameraCallback onPreRender;
+        public static CameraCallback onPostRender;
+
+        float m_FieldOfView = 60f;
+        float m_Near = 0.3f;
+        float m_Far = 1000f;
+        float m_Aspect = -1f;
+        Rect m_Rect = new Rect(0f, 0f, 1f, 1f);
+        readonly Dictionary<CameraEvent, List<CommandBuffer>> commandBuffers = new Dictionary<CameraEvent, List<CommandBuffer>>();
+
+        public float fieldOfView { get { return m_FieldOfView; } set { m_FieldOfView = value; } }
+        public float nearClipPlane { get { return m_Near; } set { m_Near = value; } }
+        public float farClipPlane { get { return m_Far; } set { m_Far = value; } }
+        public bool orthographic { get; set; }
+        public float orthographicSize { get; set; } = 5f;
+        public float depth { get; set; }
+        public int cullingMask { get; set; } = -1;
+        public CameraClearFlags clearFlags { get; set; } = CameraClearFlags.Skybox;
+        public Color backgroundColor { get; set; } = new Color(0.19f, 0.3f, 0.47f, 0f);
+        public bool allowHDR { get; set; }
+        public bool allowMSAA { get; set; }
+        public RenderingPath renderingPath { get; set; } = RenderingPath.UsePlayerSettings;
+        public StereoTargetEyeMask stereoTargetEye { get; set; } = StereoTargetEyeMask.Both;
+        public RenderTexture targetTexture { get; set; }
+        public Rect rect { get { return m_Rect; } set { m_Rect = value; } }
+        public int renderedFrames { get; private set; }
+
+        public float aspect
+        {
+            get { return m_Aspect > 0f ? m_Aspect : (pixelHeight > 0f ? pixelWidth / pixelHeight : 1f); }
+            set { m_Aspect = value; }
+        }
+
+        public void ResetAspect() { m_Aspect = -1f; }
+
+        public Rect pixelRect
+        {
+            get
+            {
+                float w = targetTexture != null ? targetTexture.width : Screen.width;
+                float h = targetTexture != null ? targetTexture.height : Screen.height;
+                return new Rect(m_Rect.x * w, m_Rect.y * h, m_Rect.width * w, m_Rect.height * h);
+            }
+            set
+            {
+                float w = targetTexture != null ? targetTexture.width : Screen.width;
+                float h = targetTexture != null ? targetTexture.height : Screen.height;
+                m_Rect = new Rect(value.x / w, value.y / h, value.width / w, value.height / h);
+            }
+        }
+
+        public float pixelWidth { get { return pixelRect.width; } }
+        public float pixelHeight { get { return pixelRect.height; } }
+
+        /// <summary>The first enabled camera tagged MainCamera.</summary>
+        public static Camera main
+        {
+            get { return Engine.FindLiveObjects(typeof(Camera)).Cast<Camera>().FirstOrDefault(c => c.enabled && c.CompareTag("MainCamera")); }
+        }
+
+        public static Camera current { get; private set; }
+
+        public static Camera[] allCameras { get { return Engine.FindLiveObjects(typeof(Camera)).Cast<Camera>().Where(c => c.enabled).ToArray(); } }
+
+        public static int allCamerasCount { get { return allCameras.Length; } }
+
+        float TanHalf { get { return Mathf.Tan(m_FieldOfView * 0.5f * Mathf.Deg2Rad); } }
+
+        Vector3 ToLocal(Vector3 world)
+        {
+            return Quaternion.Inverse(transform.rotation) * (world - transform.position);
+        }
+
+        Vector3 ToWorld(Vector3 local) { return transform.position + transform.rotation * local; }
+
+        public Vector3 WorldToViewportPoint(Vector3 position)
+        {
+            Vector3 l = ToLocal(position);
+            float vx, vy;
+            if (orthographic)
+            {
+                vx = l.x / (orthographicSize * aspect);
+                vy = l.y / orthographicSize;
+            }
+            else
+            {
+                vx = l.x / (l.z * TanHalf * aspect);
+                vy = l.y / (l.z * TanHalf);
+            }
+            return new Vector3(vx * 0.5f + 0.5f, vy * 0.5f + 0.5f, l.z);
+        }
+
+        public Vector3 WorldToScreenPoint(Vector3 position)
+        {
+            return ViewportToScreenPoint(WorldToViewportPoint(position));
+        }
+
+        public Vector3 ViewportToScreenPoint(Vector3 position)
+        {
+            Rect r = pixelRect;
+            return new Vector3(r.x + position.x * r.width, r.y + position.y * r.height, position.z);
+        }
+
+        public Vector3 ScreenToViewportPoint(Vector3 position)
+        {
+            Rect r = pixelRect;
+            return new Vector3((position.x - r.x) / r.width, (position.y - r.y) / r.height, position.z);
+        }
+
+        public Vector3 ViewportToWorldPoint(Vector3 position)
+        {
+            float z = position.z;
+            float x = (position.x * 2f - 1f), y = (position.y * 2f - 1f);
+            if (orthographic) return ToWorld(new Vector3(x * orthographicSize * aspect, y * orthographicSize, z));
+            return ToWorld(new Vector3(x * TanHalf * aspect * z, y * TanHalf * z, z));
+        }
+
+        public Vector3 ScreenToWorldPoint(Vector3 position) { return ViewportToWorldPoint(ScreenToViewportPoint(position)); }
+
+        public Ray ViewportPointToRay(Vector3 position)
+        {
+            float x = (position.x * 2f - 1f), y = (position.y * 2f - 1f);
+            if (orthographic)
+            {
+                Vector3 o = ToWorld(new Vector3(x * orthographicSize * aspect, y * orthographicSize, m_Near));
+                return new Ray(o, transform.forward);
+            }
+            Vector3 dir = new Vector3(x * TanHalf * aspect, y * TanHalf, 1f);
+            return new Ray(ToWorld(dir * m_Near), transform.rotation * dir);
+        }
+
+        public Ray ScreenPointToRay(Vector3 position) { return ViewportPointToRay(ScreenToViewportPoint(position)); }
+
+        public void AddCommandBuffer(CameraEvent evt, CommandBuffer buffer)
+        {
+            List<CommandBuffer> list;
+            if (!commandBuffers.TryGetValue(evt, out list)) commandBuffers[evt] = list = new List<CommandBuffer>();
+            list.Add(buffer);
+        }
+
+        public void RemoveCommandBuffer(CameraEvent evt, CommandBuffer buffer)
+        {
+            List<CommandBuffer> list;
+            if (commandBuffers.TryGetValue(evt, out list)) list.Remove(buffer);
+        }
+
+        public void RemoveCommandBuffers(CameraEvent evt) { commandBuffers.Remove(evt); }
+
+        public void RemoveAllCommandBuffers() { commandBuffers.Clear(); }
+
+        public CommandBuffer[] GetCommandBuffers(CameraEvent evt)
+        {
+            List<CommandBuffer> list;
+            return commandBuffers.TryGetValue(evt, out list) ? list.ToArray() : new CommandBuffer[0];
+        }
+
+        public int commandBufferCount { get { return commandBuffers.Values.Sum(l => l.Count); } }
+
+        /// <summary>Renders plainly: the command buffers' steps run in event order; nothing is drawn.</summary>
+        public void Render()
+        {
+            current = this;
+            foreach (CameraEvent evt in commandBuffers.Keys.OrderBy(e => (int)e).ToArray())
+                foreach (CommandBuffer cb in commandBuffers[evt].ToArray()) cb.Execute();
+            renderedFrames++;
+            current = null;
+        }
+
+        /// <summary>Called by the frame loop: each enabled camera "renders" and raises the camera callbacks.</summary>
+        internal static void RenderAll()
+        {
+            foreach (Camera c in allCameras.OrderBy(x => x.depth))
+            {
+                if (onPreCull != null) onPreCull(c);
+                if (onPreRender != null) onPreRender(c);
+                c.Render();
+                if (onPostRender != null) onPostRender(c);
+            }
+        }
+    }
+
+    [RequireComponent(typeof(RectTransform))]
+    public sealed class Canvas : Behaviour
+    {
+        public RenderMode renderMode { get; set; } = RenderMode.ScreenSpaceOverlay;
+        public Camera worldCamera { get; set; }
+        public int sortingOrder { get; set; }
+        public float planeDistance { get; set; } = 100f;
+        public float scaleFactor { get; set; } = 1f;
+        public bool overrideSorting { get; set; }
+
+        public bool isRootCanvas
+        {
+            get { return transform.parent == null || transform.parent.GetComponentInParent<Canvas>() == null; }
+        }
+
+        public Canvas rootCanvas
+        {
+            get
+            {
+                Canvas root = this;
+                for (Transform t = transform.parent; t != null; t = t.parent)
+                {
+                    Canvas c = t.GetComponent<Canvas>();
+                    if (c != null) root = c;
+                }
+                return root;
+            }
+        }
+
+        public static void ForceUpdateCanvases() { }
+    }
+
+    public sealed class CanvasGroup : Behaviour
+    {
+        public float alpha { get; set; } = 1f;
+        public bool interactable { get; set; } = true;
+        public bool blocksRaycasts { get; set; } = true;
+    }
+}

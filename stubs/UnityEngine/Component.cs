@@ -1,0 +1,118 @@
+// Stand-in for Unity's Component, Behaviour and MonoBehaviour: the component side of the object
+// model, the enabled flag that gates Update and raises OnEnable/OnDisable, coroutines and Invoke.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using UnityEngine.Hosting;
+
+namespace UnityEngine
+{
+    public class Component : Object
+    {
+        [NonSerialized] internal GameObject owner;
+
+        public GameObject gameObject { get { return owner; } }
+
+        public Transform transform { get { return owner.transform; } }
+
+        public string tag { get { return owner.tag; } set { owner.tag = value; } }
+
+        public bool CompareTag(string tag) { return owner.CompareTag(tag); }
+
+        public T GetComponent<T>() { return owner.GetComponent<T>(); }
+
+        public Component GetComponent(Type type) { return owner.GetComponent(type); }
+
+        public T[] GetComponents<T>() { return owner.GetComponents<T>(); }
+
+        public T GetComponentInChildren<T>() { return owner.GetComponentInChildren<T>(false); }
+
+        public T GetComponentInChildren<T>(bool includeInactive) { return owner.GetComponentInChildren<T>(includeInactive); }
+
+        public T[] GetComponentsInChildren<T>() { return owner.GetComponentsInChildren<T>(false); }
+
+        public T[] GetComponentsInChildren<T>(bool includeInactive) { return owner.GetComponentsInChildren<T>(includeInactive); }
+
+        public T GetComponentInParent<T>() { return owner.GetComponentInParent<T>(); }
+
+        public T[] GetComponentsInParent<T>() { return owner.GetComponentsInParent<T>(); }
+
+        public void SendMessage(string methodName) { owner.SendMessage(methodName); }
+
+        public void SendMessage(string methodName, object value) { owner.SendMessage(methodName, value); }
+
+        // Engine hooks for built-in components (cameras, canvases); scripts use Unity's messages.
+        [NonSerialized] internal bool awoken;
+        [NonSerialized] internal bool enableCalled;
+        internal virtual bool IsEnabledFlag { get { return true; } }
+        internal virtual void EngineAwake() { }
+        internal virtual void EngineEnable() { }
+        internal virtual void EngineDisable() { }
+        internal virtual void EngineDestroy() { }
+    }
+
+    public class Behaviour : Component
+    {
+        bool enabledFlag = true;
+
+        public bool enabled
+        {
+            get { return enabledFlag; }
+            set
+            {
+                if (enabledFlag == value) return;
+                enabledFlag = value;
+                Engine.RefreshComponent(this);
+            }
+        }
+
+        public bool isActiveAndEnabled { get { return enabledFlag && owner != null && owner.activeInHierarchy; } }
+
+        internal override bool IsEnabledFlag { get { return enabledFlag; } }
+    }
+
+    public class MonoBehaviour : Behaviour
+    {
+        [NonSerialized] internal bool started;
+        [NonSerialized] internal Messages.Set messages;
+
+        public bool useGUILayout { get; set; }
+
+        public Coroutine StartCoroutine(IEnumerator routine)
+        {
+            if (routine == null) throw new NullReferenceException("routine is null");
+            if (destroyed || !owner.activeInHierarchy)
+            {
+                Debug.LogError("Coroutine couldn't be started because the the game object '" + name + "' is inactive!");
+                return null;
+            }
+            return Scheduler.Start(this, routine);
+        }
+
+        public Coroutine StartCoroutine(string methodName) { return StartCoroutine(methodName, null); }
+
+        public Coroutine StartCoroutine(string methodName, object value)
+        {
+            object r = Messages.Invoke(this, methodName, value);
+            return r is IEnumerator ? StartCoroutine((IEnumerator)r) : null;
+        }
+
+        public void StopCoroutine(Coroutine routine) { Scheduler.Stop(routine); }
+
+        public void StopCoroutine(IEnumerator routine) { Scheduler.Stop(this, routine); }
+
+        public void StopAllCoroutines() { Scheduler.StopAll(this); }
+
+        public void Invoke(string methodName, float time) { Scheduler.Invoke(this, methodName, time, -1f); }
+
+        public void InvokeRepeating(string methodName, float time, float repeatRate) { Scheduler.Invoke(this, methodName, time, repeatRate); }
+
+        public void CancelInvoke() { Scheduler.CancelInvoke(this, null); }
+
+        public void CancelInvoke(string methodName) { Scheduler.CancelInvoke(this, methodName); }
+
+        public bool IsInvoking(string methodName) { return Scheduler.IsInvoking(this, methodName); }
+
+        public static void print(object message) { Debug.Log(message); }
+    }
+}
