@@ -2,7 +2,6 @@ using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using UnityEngine;
 using CoreX;
-using Rewired;
 
 public class AlignVRMenu : MonoBehaviour {
 

@@ -6,10 +6,7 @@ using UnityEngine.UI;
 using UnityEngine.SceneManagement;
 using UnityEngine;
 using CoreX;
-using Newtonsoft.Json;
-using Rewired;
 using RenderHeads.Media.AVProVideo;
-using RenderHeads.Media.AVProVideo.Demos;
 
 /// <summary>
 /// Plays channel content or a single URL one item after another. The scene reloads itself to retry

@@ -2,10 +2,6 @@ using UnityEngine.UI;
 using UnityEngine.SceneManagement;
 using UnityEngine;
 using CoreX;
-using UXTools.Utils;
-using Rewired;
-using RenderHeads.Media.AVProVideo;
-using RenderHeads.Media.AVProVideo.Demos;
 
 public class BoothPlayer : MonoBehaviour
 {

@@ -2,8 +2,6 @@ using CoreX;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
-using UnityEngine.Audio;
-using uAudio;
 
 public class CartManager : MonoBehaviour {
 

@@ -8,6 +8,7 @@ public class ExitVRManager : MonoBehaviour {
 
 	// Use this for initialization
 	IEnumerator Start () {
+		CxApi.VR.EnableVR (false);
 		// This realtime wait still runs if timeScale is zero.
 		yield return new WaitForSecondsRealtime (1.7f);
 

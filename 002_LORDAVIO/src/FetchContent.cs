@@ -5,6 +5,7 @@ using System.Linq;
 using System.Xml.Linq;
 using UnityEngine;
 using CoreX;
+using LORDAVIO.AppUpdates.API;
 
 public class FetchContent : MonoBehaviour {
 
@@ -90,6 +91,7 @@ public class FetchContent : MonoBehaviour {
 
     void onComplete(){
 
+        unlockedVideos = 5;
         CxApi.Analytics.TrackEvent("fetch-content-complete");
         lastUpdate              = Time.unscaledTime;
 		// IsUpdateRequired becomes true one day of unscaled app time after this point.
@@ -146,6 +148,17 @@ public class FetchContent : MonoBehaviour {
 
 	void CheckForAppUpdateOrContinueToMenu(){
 
+		cxAppUpdates.CheckForUpdates ((UpdateStatus status) => {
+			if (status == UpdateStatus.UpdateRequired || status == UpdateStatus.UpdateAvailable) {
+				UpdateAppManager.OpenUpdateManager (status == UpdateStatus.UpdateRequired, cxAppUpdates.storeURL);
+			} else {
+				ContinueToMenu ();
+			}
+		}, (string error) => ContinueToMenu ());
+	}
+
+	void ContinueToMenu(){
+
 		// The destination scene depends only on whether VR is enabled.
 		if (CxApi.VR.IsVREnabled ()) {
 			Application.LoadLevel ("channels-vr");
@@ -163,6 +176,7 @@ public class FetchContent : MonoBehaviour {
     private void DownloadCinemaData()
     {
         // Get data from the rides resource
+        FetchContent.channels.Clear();
         TextAsset asset                        = (TextAsset)Resources.Load(CxApi.Settings.GetVariable("file_rides", "cinema"));
         // The resource name comes from file_rides, defaulting to "cinema". The root must contain a
         // channels element.
@@ -175,8 +189,7 @@ public class FetchContent : MonoBehaviour {
 
             if (ci != null)
             {
-                // Entries for which Parse returns null are skipped. The static list is appended to
-                // and never cleared here.
+                // Entries for which Parse returns null are skipped.
                 FetchContent.channels.Add(ci);
             }
         }

@@ -102,7 +102,7 @@ public class MyParkManager : MonoBehaviour {
 		{
 			if (!cm.isInitializing)
 			{
-				cm.Initialize();
+				cm.Initialize(null, null);
 			}
 		}
 
@@ -470,7 +470,7 @@ public class MyParkManager : MonoBehaviour {
 				cm.Purchase(ci, delegate(CatalogItem item) {
 					UpgradeInfo ri = allUpgrades[itemId];
 					SecureTimer st = new SecureTimer();
-					st.StartTimer((uint)ri.buildTime);
+					st.StartTimer(ri.buildTime);
 
 					timerdata.timers.Add(itemId, st);
 					StartCoroutine(LateTimersToCloud());

@@ -45,9 +45,9 @@ public class QuickSurvey : MonoBehaviour
 		if (select > 2) select = -1;
 
 
-		option1.Set(select == 0);
-		option2.Set(select == 1);
-		option3.Set(select == 2);
+		option1.isOn = (select == 0);
+		option2.isOn = (select == 1);
+		option3.isOn = (select == 2);
 
 		if (activeWhenDone)
 		{

@@ -2,7 +2,6 @@ using UnityEngine;
 using System.Collections;
 using UnityEngine.SceneManagement;
 
-using Admix;
 using CoreX;
 using ZenFulcrum.Track;
 

@@ -2,10 +2,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.SceneManagement;
 
-using Rewired;
-using ZenFulcrum.Track;
 
-using PlayFab.ClientModels;
 
 
 /// <summary>

@@ -1,5 +1,6 @@
 // Helpers for the Player's scene builders: they create the objects a scene file would hold and wire
 // buttons to their handlers as persistent listeners, as the Unity editor does.
+using CoreX;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;
@@ -65,6 +66,15 @@ namespace Player
             return b;
         }
 
+        /// <summary>The VR camera rig: "VRRig" holding "VRCamera" (main camera, UniversalVRViewer, head tracking).</summary>
+        public static UniversalVRViewer VRRig(Transform parent = null)
+        {
+            GameObject rig = Object("VRRig", parent);
+            Camera cam = Camera("VRCamera", rig.transform);
+            cam.gameObject.AddComponent<NoGyroHeadTracking>();
+            return cam.gameObject.AddComponent<UniversalVRViewer>();
+        }
+
         public static void OnClick(Button button, UnityAction handler)
         {
             UnityEventTools.AddPersistentListener(button.onClick, handler);
@@ -73,6 +83,11 @@ namespace Player
         public static void OnClick(Button button, UnityAction<int> handler, int argument)
         {
             UnityEventTools.AddIntPersistentListener(button.onClick, handler, argument);
+        }
+
+        public static void OnClick(Button button, UnityAction<GameObject> handler, GameObject argument)
+        {
+            UnityEventTools.AddObjectPersistentListener(button.onClick, handler, argument);
         }
     }
 }

@@ -14,8 +14,24 @@ namespace Player
         public SceneAttribute(string name) { Name = name; }
     }
 
+    /// <summary>Marks a static method (Transform root) that adds its job's objects to another group's scene.</summary>
+    [AttributeUsage(AttributeTargets.Method, AllowMultiple = true)]
+    public sealed class SceneExtensionAttribute : Attribute
+    {
+        public readonly string Name;
+        public SceneExtensionAttribute(string name) { Name = name; }
+    }
+
     public static class Scenes
     {
+        /// <summary>Runs the extensions registered for a scene, under its root object.</summary>
+        public static void Extend(string scene, UnityEngine.Transform root)
+        {
+            foreach (MethodInfo m in typeof(Scenes).Assembly.GetTypes().SelectMany(t => t.GetMethods(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic)))
+                foreach (SceneExtensionAttribute a in m.GetCustomAttributes(typeof(SceneExtensionAttribute), false))
+                    if (a.Name == scene) ((Action<UnityEngine.Transform>)Delegate.CreateDelegate(typeof(Action<UnityEngine.Transform>), m))(root);
+        }
+
         public static void RegisterAll()
         {
             foreach (MethodInfo m in typeof(Scenes).Assembly.GetTypes().SelectMany(t => t.GetMethods(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic)))

@@ -467,12 +467,12 @@ namespace UnityEngine.Hosting
 
         public static void SetAxis(string axis, float value) { Input.SetAxis(axis, value); }
 
-        /// <summary>Presses the active, interactable button or toggle on the object of that name.</summary>
+        /// <summary>Presses the active, interactable button or toggle on the object of that name (or path end, "a/b").</summary>
         public static bool Click(string objectName)
         {
             foreach (GameObject g in LiveGameObjects())
             {
-                if (g.name != objectName || !g.activeInHierarchy) continue;
+                if (!g.activeInHierarchy || (g.name != objectName && !(objectName.Contains("/") && PathOf(g).EndsWith("/" + objectName)))) continue;
                 var button = g.GetComponent<UI.Button>();
                 if (button != null && button.isActiveAndEnabled && button.interactable) { button.Press(); return true; }
                 var toggle = g.GetComponent<UI.Toggle>();

@@ -53,7 +53,9 @@ namespace UnityEngine.Events
                 var owner = d.Target as Object;
                 Object mapped;
                 if (owner != null && map.TryGetValue(owner, out mapped)) d = Delegate.CreateDelegate(d.GetType(), mapped, d.Method);
-                copy.persistent.Add(new Call { target = d, arguments = c.arguments });
+                object[] args = c.arguments;
+                if (args != null && args.Length == 1 && args[0] is Object && map.TryGetValue((Object)args[0], out mapped)) args = new object[] { mapped };
+                copy.persistent.Add(new Call { target = d, arguments = args });
             }
             return copy;
         }

@@ -20,6 +20,9 @@ namespace LORDAVIO.AppUpdates.API {
 		}
 
 		private static string _storeURL;
+		public static string storeURL {
+			get { return _storeURL; }
+		}
 
 		public static void CheckForUpdates(Action<UpdateStatus> checkCompleted, Action<string> checkFailed) {
 			MonoBehaviour runtimeMB = InternalUtil.GetRuntimeBehaviour();

@@ -1,0 +1,12 @@
+using UnityEngine;
+
+namespace CoreX
+{
+    public class InSceneAdCube : MonoBehaviour
+    {
+    }
+
+    public class UITileAd : MonoBehaviour
+    {
+    }
+}

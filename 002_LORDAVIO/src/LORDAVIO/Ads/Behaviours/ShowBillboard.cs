@@ -1,0 +1,10 @@
+namespace LORDAVIO.Ads.Behaviours
+{
+    public enum ShowBillboard
+    {
+        DisplayMode,
+        Delay,
+        Distance,
+        Manual
+    }
+}

@@ -1,0 +1,8 @@
+namespace LORDAVIO.AssetBundles.API
+{
+    public class RemoteBundleInfo
+    {
+        public uint crc;
+        public string url;
+    }
+}
