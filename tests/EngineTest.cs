@@ -1,9 +1,13 @@
 // Base of the tests: each starts from a reset engine with its own data folder (fresh PlayerPrefs)
 // and the Player's scene builders registered. Tests run one at a time: the code keeps static state.
 using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using Player;
+using UnityEngine;
 using UnityEngine.Hosting;
+using UnityEngine.SceneManagement;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -14,15 +18,35 @@ namespace Tests
     {
         protected readonly string DataFolder;
 
+        /// <summary>Every log line (Debug.Log, analytics) since the test began.</summary>
+        protected readonly List<string> Logs = new List<string>();
+
         protected EngineTest()
         {
             DataFolder = Path.Combine(Path.GetTempPath(), "lordavio-tests", Guid.NewGuid().ToString("N"));
             Engine.Reset(DataFolder);
             Scenes.RegisterAll();
+            Application.logMessageReceived += Record;
+        }
+
+        void Record(string message, string stackTrace, LogType type) { Logs.Add(message); }
+
+        protected static string ActiveScene { get { return SceneManager.GetActiveScene().name; } }
+
+        /// <summary>Runs frames until the scene is active; fails after the given game seconds.</summary>
+        protected static void RunUntilScene(string scene, float maxSeconds = 20f)
+        {
+            Assert.True(Engine.RunUntil(() => ActiveScene == scene, maxSeconds), "still in " + ActiveScene + ", not " + scene);
+        }
+
+        protected static GameObject Find(string path)
+        {
+            return Engine.LiveObjects().FirstOrDefault(g => g.activeInHierarchy && (g.name == path || Engine.PathOf(g).EndsWith("/" + path)));
         }
 
         public virtual void Dispose()
         {
+            Application.logMessageReceived -= Record;
             Engine.Reset();
             try { Directory.Delete(DataFolder, true); } catch (IOException) { }
         }

@@ -205,6 +205,9 @@ namespace UnityEngine.Hosting
 
         internal static IEnumerable<GameObject> LiveGameObjects() { return gameObjects.Where(g => !g.destroyed).ToArray(); }
 
+        /// <summary>Every object of the loaded scenes, active or not, for the host to inspect.</summary>
+        public static IEnumerable<GameObject> LiveObjects() { return LiveGameObjects(); }
+
         internal static IEnumerable<Object> FindLiveObjects(Type type)
         {
             foreach (GameObject g in LiveGameObjects())
@@ -216,7 +219,7 @@ namespace UnityEngine.Hosting
             }
         }
 
-        internal static string PathOf(GameObject g)
+        public static string PathOf(GameObject g)
         {
             var names = new List<string>();
             for (Transform t = g.transform; t != null; t = t.parent) names.Insert(0, t.gameObject.name);

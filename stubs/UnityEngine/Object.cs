@@ -31,10 +31,11 @@ namespace UnityEngine
         [NonSerialized] string objectName = "";
         [NonSerialized] HideFlags flags;
 
+        /// <summary>A component's name is its game object's, as in Unity.</summary>
         public string name
         {
-            get { return objectName; }
-            set { objectName = value ?? ""; }
+            get { var c = this as Component; return c != null && c.owner != null ? c.owner.name : objectName; }
+            set { var c = this as Component; if (c != null && c.owner != null) c.owner.name = value; else objectName = value ?? ""; }
         }
 
         public HideFlags hideFlags
