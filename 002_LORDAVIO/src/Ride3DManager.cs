@@ -230,6 +230,7 @@ public class Ride3DManager : MonoBehaviour
 		{
 			CxApi.Analytics.TrackEvent("start-vr");
 		}
+		else
 		CxApi.Analytics.TrackEvent("start-nonvr");
 		CxApi.Analytics.TrackEvent("select-3dride", new System.Collections.Generic.Dictionary<string, object>
                 {
