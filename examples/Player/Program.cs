@@ -45,13 +45,15 @@ namespace Player
                     else Console.WriteLine("unknown key " + arg);
                     break;
                 case "show":
-                    foreach (string s in Engine.DescribeScreen()) Console.WriteLine(s);
+                    if (arg.Length == 0) { foreach (string s in Engine.DescribeScreen()) Console.WriteLine(s); break; }
+                    GameObject g = GameObject.Find(arg);
+                    Console.WriteLine(g == null ? "no active object named " + arg : arg + ": position " + g.transform.position + ", scale " + g.transform.localScale);
                     break;
                 case "quit":
                     Application.Quit();
                     break;
                 default:
-                    Console.WriteLine("commands: wait SECONDS, click NAME, key KEY, show, quit");
+                    Console.WriteLine("commands: wait SECONDS, click NAME, key KEY, show [NAME], quit");
                     break;
             }
         }

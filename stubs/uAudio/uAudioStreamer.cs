@@ -1,5 +1,5 @@
-// Stand-in for uAudio's internet audio streamer: it plays nothing and records the stream URL and
-// whether it was told to play.
+// Stand-in for uAudio's internet audio streamer: it plays nothing; it records (and logs) the stream URL
+// and whether it was told to play.
 using UnityEngine;
 
 namespace uAudio
@@ -11,6 +11,10 @@ namespace uAudio
 
         public void SetStreamURL(string url) { StreamUrl = url; }
 
-        public void Play() { IsPlaying = !string.IsNullOrEmpty(StreamUrl); }
+        public void Play()
+        {
+            IsPlaying = !string.IsNullOrEmpty(StreamUrl);
+            if (IsPlaying) Debug.Log("uAudio: streaming " + StreamUrl);
+        }
     }
 }
