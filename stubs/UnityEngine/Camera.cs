@@ -102,15 +102,27 @@ namespace UnityEngine
         public float pixelWidth { get { return pixelRect.width; } }
         public float pixelHeight { get { return pixelRect.height; } }
 
+        static readonly List<Camera> enabledCameras = new List<Camera>();
+
+        static Camera() { Engine.Resetting += () => enabledCameras.Clear(); }
+
+        internal override void EngineEnable() { enabledCameras.Add(this); }
+
+        internal override void EngineDisable() { enabledCameras.Remove(this); }
+
         /// <summary>The first enabled camera tagged MainCamera.</summary>
         public static Camera main
         {
-            get { return Engine.FindLiveObjects(typeof(Camera)).Cast<Camera>().FirstOrDefault(c => c.enabled && c.CompareTag("MainCamera")); }
+            get
+            {
+                foreach (Camera c in enabledCameras) if (c.CompareTag("MainCamera")) return c;
+                return null;
+            }
         }
 
         public static Camera current { get; private set; }
 
-        public static Camera[] allCameras { get { return Engine.FindLiveObjects(typeof(Camera)).Cast<Camera>().Where(c => c.enabled).ToArray(); } }
+        public static Camera[] allCameras { get { return enabledCameras.ToArray(); } }
 
         public static int allCamerasCount { get { return allCameras.Length; } }
 
