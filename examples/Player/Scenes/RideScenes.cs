@@ -19,7 +19,7 @@ namespace Player
         [Scene("jungleride")]
         static void JungleRide()
         {
-            Coaster("JUNGLE COASTER", 1);
+            Scenes.Extend("jungleride", Coaster("JUNGLE COASTER", 1));
         }
 
         [Scene("fantasy1")]
