@@ -14,6 +14,9 @@ public static class Pollfish
     /// <summary>Host control: while false, init reports that no survey is available.</summary>
     public static bool HostSurveyAvailable = true;
 
+    /// <summary>Host control: whether the survey is open (its panel over the app).</summary>
+    public static bool HostSurveyOpen { get { return open; } }
+
     public static event Action<string> surveyCompletedEvent;
     public static event Action<string> surveyReceivedEvent;
     public static event Action surveyOpenedEvent;

@@ -1,6 +1,6 @@
 // Stand-in for Unity's Android Java bridge. Plain: there is no Java VM; the calls the app makes are
-// answered as a device would (its activity and content resolver, the device id as android_id, and
-// false for the survey plugin's shouldQuit); anything else answers the type's default.
+// answered as a device would (its activity and content resolver, the device id as android_id, and the
+// survey plugin's shouldQuit: true unless its survey is open); anything else answers the type's default.
 using System;
 
 namespace UnityEngine
@@ -26,6 +26,7 @@ namespace UnityEngine
             if (typeof(T) == typeof(AndroidJavaObject)) return (T)(object)new AndroidJavaObject(className + "." + member);
             if (typeof(T) == typeof(string) && member == "getString" && args.Length > 1 && "android_id".Equals(args[1]))
                 return (T)(object)SystemInfo.deviceUniqueIdentifier;
+            if (typeof(T) == typeof(bool) && member == "shouldQuit") return (T)(object)!Pollfish.HostSurveyOpen;
             return default(T);
         }
 
