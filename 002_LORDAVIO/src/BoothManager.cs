@@ -254,6 +254,7 @@ public class BoothManager : MonoBehaviour
                                         if (_ci.url.Contains("youtube"))
                                         {
                                                 processingYoutube = true;
+                                                if (errorLoading == 0) YoutubeVideo.qualityPreference = _ci.quality;
                                                 YoutubeVideo.Instance.RequestVideoURLAsync(_ci.url);
                                         }
                                         else
@@ -678,7 +679,7 @@ public class BoothManager : MonoBehaviour
                         p.gameObject.SetActive(false);
 
                 rootLoading.SetActive(false);
-                var text = rootMessage.GetComponentInChildren<UnityEngine.UI.Text>();
+                var text = rootMessage.GetComponentInChildren<UnityEngine.UI.Text>(true);
                 text.text = msg;
                 rootMessage.SetActive(true);
                 yield return new WaitForSeconds(timeToReload);

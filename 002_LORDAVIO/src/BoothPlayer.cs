@@ -42,7 +42,7 @@ public class BoothPlayer : MonoBehaviour
                 {
                         Debug.LogError("No player found!");
                 }
-                return foundToken.gameObject;
+                return foundToken != null ? foundToken.gameObject : null;
         }
 
         /// <summary>
