@@ -16,22 +16,10 @@ namespace Tests
     public class BoothTests : EngineTest
     {
         const string Message = "Error loading video. Please make sure you have a Internet connection. VRThrills will retry in a moment.";
-        readonly List<string> log = new List<string>();
 
-        public BoothTests() { Application.logMessageReceived += Log; }
+        int Count(string text) { return Logs.Count(l => l.Contains(text)); }
 
-        public override void Dispose()
-        {
-            Application.logMessageReceived -= Log;
-            if (CxApi.VR.IsVREnabled()) { CxApi.VR.EnableVR(false); Engine.Step(); }
-            base.Dispose();
-        }
-
-        void Log(string message, string stackTrace, LogType type) { log.Add(message); }
-
-        int Count(string text) { return log.Count(l => l.Contains(text)); }
-
-        static string Scene { get { return SceneManager.GetActiveScene().name; } }
+        static string Scene { get { return ActiveScene; } }
 
         static MediaPlayer Player { get { return Object.FindObjectOfType<MediaPlayer>(); } }
 
@@ -89,13 +77,13 @@ namespace Tests
 
             UntilStarted(1);
             Assert.Equal("booth", Scene);
-            Assert.Contains("video=https://media.example.com/rides/coaster-loop-360.mp4", log.Last(l => l.Contains("video-started")));
+            Assert.Contains("video=https://media.example.com/rides/coaster-loop-360.mp4", Logs.Last(l => l.Contains("video-started")));
             Assert.True(Active("Surround360"));
             Assert.Equal(90f, Yaw, 1);
 
             UntilStarted(2, MediaPlayer.DurationSeconds + 15f);
             Assert.Equal(1, Count("video-completed"));
-            Assert.Contains("video=https://www.youtube.com/watch?v=coasterYT360", log.Last(l => l.Contains("video-started")));
+            Assert.Contains("video=https://www.youtube.com/watch?v=coasterYT360", Logs.Last(l => l.Contains("video-started")));
             Assert.Equal("https://cdn.example.com/night-2160.mp4", YoutubeVideo.lastURL);
 
             Engine.PressKey(KeyCode.Escape);
@@ -111,19 +99,19 @@ namespace Tests
             BoothManager.OpenBooth(6);
 
             UntilStarted(1);
-            Assert.Contains("video=https://media.example.com/music/night.mp4", log.Last(l => l.Contains("video-started")));
+            Assert.Contains("video=https://media.example.com/music/night.mp4", Logs.Last(l => l.Contains("video-started")));
             Assert.True(Active("Plane360"));
             Assert.False(Active("Surround360"));
             Assert.Equal(0f, Yaw, 1);
 
             UntilStarted(2, MediaPlayer.DurationSeconds + 15f);
-            Assert.Contains("video=https://media.example.com/music/stage.mp4", log.Last(l => l.Contains("video-started")));
+            Assert.Contains("video=https://media.example.com/music/stage.mp4", Logs.Last(l => l.Contains("video-started")));
             Assert.True(Active("Surround360"));
             Assert.False(Active("Plane360"));
             Assert.Equal(45f, Yaw, 1);
 
             UntilStarted(3, MediaPlayer.DurationSeconds + 15f);
-            Assert.Contains("video=https://media.example.com/music/night.mp4", log.Last(l => l.Contains("video-started")));
+            Assert.Contains("video=https://media.example.com/music/night.mp4", Logs.Last(l => l.Contains("video-started")));
         }
 
         [Fact]

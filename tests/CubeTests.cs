@@ -14,21 +14,6 @@ namespace Tests
 {
     public class CubeTests : EngineTest
     {
-        readonly List<string> log = new List<string>();
-
-        public CubeTests()
-        {
-            Application.logMessageReceived += OnLog;
-        }
-
-        public override void Dispose()
-        {
-            Application.logMessageReceived -= OnLog;
-            base.Dispose();
-        }
-
-        void OnLog(string message, string stackTrace, LogType type) { log.Add(message); }
-
         static T Find<T>() where T : Object { return Object.FindObjectOfType<T>(); }
 
         [Fact]
@@ -37,10 +22,10 @@ namespace Tests
             MediaPlayer.DurationSeconds = 5f;
             Engine.LoadFirstScene("Sample_Scene");
             Engine.Run(1f);
-            Assert.Contains("Callback: Video started", log);
-            Assert.DoesNotContain("Callback: Reward user", log);
+            Assert.Contains("Callback: Video started", Logs);
+            Assert.DoesNotContain("Callback: Reward user", Logs);
             Engine.Run(5f);
-            Assert.Contains("Callback: Reward user", log);
+            Assert.Contains("Callback: Reward user", Logs);
         }
 
         [Fact]
@@ -100,7 +85,7 @@ namespace Tests
             Find<BellemexEventSystem>().OnAdFailed += () => failed++;
             Engine.Run(1f);
             Assert.Equal(1, failed);
-            Assert.DoesNotContain("Callback: Video started", log);
+            Assert.DoesNotContain("Callback: Video started", Logs);
             Assert.False(Find<VideoCubeMode>().IsActive());
         }
 
@@ -109,13 +94,13 @@ namespace Tests
         {
             Engine.LoadFirstScene("Sample_Scene");
             Engine.Run(0.5f);
-            Assert.Contains("Callback: Gaze started", log);
+            Assert.Contains("Callback: Gaze started", Logs);
             Assert.Null(GameObject.Find("PlacementGuide"));
 
             Engine.SetAxis("Horizontal", 1f);
             Engine.SetAxis("Vertical", 1f);
             Engine.Run(3f);
-            Assert.Contains("Callback: Gaze ended", log);
+            Assert.Contains("Callback: Gaze ended", Logs);
             Vector3 euler = Find<ViewControllerInput>().transform.localEulerAngles;
             Assert.InRange(euler.y, 25f, 35f);
             Assert.InRange(euler.x, 325f, 335f);

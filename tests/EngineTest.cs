@@ -47,6 +47,7 @@ namespace Tests
         public virtual void Dispose()
         {
             Application.logMessageReceived -= Record;
+            if (CoreX.CxApi.VR.IsVREnabled()) { CoreX.CxApi.VR.EnableVR(false); Engine.Step(); }
             Engine.Reset();
             try { Directory.Delete(DataFolder, true); } catch (IOException) { }
         }

@@ -23,12 +23,10 @@ namespace Tests
     public class MenuExtrasTests : EngineTest
     {
         const string Store = "https://play.example.com/app";
-        readonly List<string> logs = new List<string>();
         readonly SettingsServer server = new SettingsServer();
 
         public MenuExtrasTests()
         {
-            Application.logMessageReceived += Log;
             // Static state the code keeps across engine resets.
             SurveyListener.resetStatus();
             cxAds.PreloadLayoutAd(LayoutAdType.CornerAd);
@@ -41,14 +39,12 @@ namespace Tests
 
         public override void Dispose()
         {
-            Application.logMessageReceived -= Log;
             server.Dispose();
             base.Dispose();
         }
 
-        void Log(string message, string stackTrace, LogType type) { logs.Add(message); }
 
-        int Logged(string message) { return logs.Count(l => l == message); }
+        int Logged(string message) { return Logs.Count(l => l == message); }
 
         static string Scene { get { return SceneManager.GetActiveScene().name; } }
 
@@ -140,7 +136,7 @@ namespace Tests
             Engine.Step();
             Engine.Step();
             Assert.Equal(AdState.AdReady, cxAds.GetLayoutAdState(LayoutAdType.CornerAd));
-            Assert.Empty(logs);
+            Assert.Empty(Logs);
 
             cxAds.PreloadLayoutAd(LayoutAdType.CornerAd);
             Assert.Equal(AdState.AdReady, cxAds.GetLayoutAdState(LayoutAdType.CornerAd));
@@ -165,7 +161,7 @@ namespace Tests
             Assert.Equal(AdState.Unavailable, cxAds.GetLayoutAdState(LayoutAdType.CornerAd));
             ad.ShowAd();
             Assert.Equal(2, fails);
-            Assert.Empty(logs);
+            Assert.Empty(Logs);
         }
 
         [Fact]
@@ -175,7 +171,7 @@ namespace Tests
             AdLogic.TryShowAdBeforeRide(true, "fetch-failed");
             Engine.Step();
             Assert.Equal("fetch-failed", Scene);
-            Assert.Equal(new[] { "Ads: ad shown (3D)" }, logs);
+            Assert.Equal(new[] { "Ads: ad shown (3D)" }, Logs);
             try
             {
                 VR(true);
@@ -347,12 +343,12 @@ namespace Tests
             Assert.False(quick.option1.isOn || quick.option2.isOn || quick.option3.isOn);
             Assert.False(quick.activeWhenDone.activeSelf);
             Assert.Equal(-1, PlayerPrefs.GetInt("survey1", 5));
-            Assert.DoesNotContain(logs, l => l.StartsWith("Analytics: quickSurvey"));
+            Assert.DoesNotContain(Logs, l => l.StartsWith("Analytics: quickSurvey"));
 
             Assert.True(Engine.Click("Option3"));
             Assert.Equal(new[] { false, false, true }, new[] { quick.option1.isOn, quick.option2.isOn, quick.option3.isOn });
             Assert.Equal(2, PlayerPrefs.GetInt("survey1", -1));
-            Assert.Equal(new[] { "Analytics: quickSurvey surveyID=survey1, option=Not for me" }, logs.Where(l => l.StartsWith("Analytics: quickSurvey")));
+            Assert.Equal(new[] { "Analytics: quickSurvey surveyID=survey1, option=Not for me" }, Logs.Where(l => l.StartsWith("Analytics: quickSurvey")));
         }
 
         /// <summary>Serves the online settings XML on a free local port; a null XML answers 404.</summary>

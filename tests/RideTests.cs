@@ -17,19 +17,8 @@ namespace Tests
 {
     public class RideTests : EngineTest
     {
-        readonly List<string> log = new List<string>();
-
-        public RideTests()
-        {
-            Application.logMessageReceived += OnLog;
-        }
-
-        void OnLog(string message, string stackTrace, LogType type) { log.Add(message); }
-
         public override void Dispose()
         {
-            Application.logMessageReceived -= OnLog;
-            if (CxApi.VR.IsVREnabled()) { CxApi.VR.EnableVR(false); Engine.Step(); }
             Ride3DManager.autoStartInVR = false;
             base.Dispose();
         }
@@ -50,7 +39,7 @@ namespace Tests
             get
             {
                 const string prefix = "Analytics: ad-impression ";
-                return log.Where(l => l.StartsWith(prefix)).Select(l => l.Substring(prefix.Length).Split(' ')[0]).ToList();
+                return Logs.Where(l => l.StartsWith(prefix)).Select(l => l.Substring(prefix.Length).Split(' ')[0]).ToList();
             }
         }
 
@@ -92,8 +81,8 @@ namespace Tests
             GameObject jungle = GameObject.Find("Jungle"), sun = GameObject.Find("Sun");
             Assert.True(Engine.Click("NoVR"));
             Assert.False(Shown("@@select-mode@@"));
-            Assert.Contains("Analytics: start-nonvr", log);
-            Assert.DoesNotContain("Analytics: start-vr", log);
+            Assert.Contains("Analytics: start-nonvr", Logs);
+            Assert.DoesNotContain("Analytics: start-vr", Logs);
 
             PullLever();
             Assert.True(Engine.RunUntil(() => Cart.CurrentTrack.name == "Lift", 3));
@@ -124,8 +113,8 @@ namespace Tests
             Engine.Run(1f);
             Assert.True(CxApi.VR.IsVREnabled());
             Assert.False(Object.FindObjectOfType<NoGyroHeadTracking>().lockHorizontalAxis);
-            Assert.Contains("Analytics: start-vr", log);
-            Assert.DoesNotContain("Analytics: start-nonvr", log);
+            Assert.Contains("Analytics: start-vr", Logs);
+            Assert.DoesNotContain("Analytics: start-nonvr", Logs);
             Assert.True(Engine.RunUntil(() => Lever.activeSelf, 10));
             Assert.InRange(Time.time - start, 9f, 9.6f);
 
@@ -266,7 +255,7 @@ namespace Tests
 
         string FirstImpression()
         {
-            log.Clear();
+            Logs.Clear();
             Open("fantasy1");
             Assert.True(Engine.RunUntil(() => Impressions.Count > 0, 10));
             return Impressions[0];
@@ -283,7 +272,7 @@ namespace Tests
             Assert.True(Engine.Click("NoVR"));
             Engine.Run(1f);
             Assert.Equal(1, failed);
-            Assert.Contains("Billboard Placement not set", log);
+            Assert.Contains("Billboard Placement not set", Logs);
             Assert.True(lift.loadingOverlay.gameObject.activeSelf);
             Assert.False(lift.adLabelOverlay.gameObject.activeSelf);
             Assert.False(lift.transform.Find("Providers/Anzu").gameObject.activeSelf);

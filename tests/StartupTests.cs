@@ -17,12 +17,6 @@ namespace Tests
             typeof(MainMenuManager).GetField("expanded", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, false);
         }
 
-        public override void Dispose()
-        {
-            if (CxApi.VR.IsVREnabled()) { CxApi.VR.EnableVR(false); Engine.Step(); }
-            base.Dispose();
-        }
-
         static void StartApp()
         {
             Engine.LoadFirstScene("fetch-content");
