@@ -39,6 +39,14 @@ namespace Tests
             Assert.True(Engine.RunUntil(() => ActiveScene == scene, maxSeconds), "still in " + ActiveScene + ", not " + scene);
         }
 
+        /// <summary>Sets a CxApi variable on the loaded settings until the engine resets.</summary>
+        protected static void SetVariable(string name, string value)
+        {
+            var settings = Resources.Load<CoreX.AppSettings>("CoreX/Settings");
+            settings.variables = settings.variables.Where(v => v.name != name)
+                .Concat(new[] { new CoreX.AppSettings.Variable { name = name, value = value } }).ToArray();
+        }
+
         protected static GameObject Find(string path)
         {
             return Engine.LiveObjects().FirstOrDefault(g => g.activeInHierarchy && (g.name == path || Engine.PathOf(g).EndsWith("/" + path)));

@@ -67,13 +67,6 @@ namespace Tests
             Engine.Run(1.1f);
         }
 
-        static void SetVariable(string name, string value)
-        {
-            var settings = Resources.Load<AppSettings>("CoreX/Settings");
-            settings.variables = settings.variables.Where(v => v.name != name)
-                .Concat(new[] { new AppSettings.Variable { name = name, value = value } }).ToArray();
-        }
-
         [Fact]
         public void RideFromTheMenuRunsToTheEndMenuRidesAgainAndExits()
         {

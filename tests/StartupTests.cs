@@ -30,13 +30,6 @@ namespace Tests
                 .Select(g => g.name).ToArray();
         }
 
-        static void SetVariable(string name, string value)
-        {
-            var settings = Resources.Load<AppSettings>("CoreX/Settings");
-            settings.variables = settings.variables.Where(v => v.name != name)
-                .Concat(new[] { new AppSettings.Variable { name = name, value = value } }).ToArray();
-        }
-
         [Fact]
         public void StartUpReachesTheMenuListingTheUnlockedChannels()
         {

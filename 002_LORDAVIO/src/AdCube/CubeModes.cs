@@ -18,17 +18,14 @@ public class CubeSettings : MonoBehaviour {
 }
 
 /// <summary>
-/// Plays the ad video on the cube and reports load, start, end and, on a reward cube, the reward.
-/// Lives on the cube beside its CubeManager and BellemexEventSystem.
+/// What the cube's modes share: they live on the cube beside its CubeManager and
+/// BellemexEventSystem, and know whether they are entered.
 /// </summary>
-public class VideoCubeMode : MonoBehaviour, ICubeMode {
+public abstract class CubeModeBase : MonoBehaviour {
 
-    public MediaPlayer videoPlayer;
-    public string videoURL;
-
-    private CubeManager cube;
-    private BellemexEventSystem events;
-    private bool active;
+    protected CubeManager cube;
+    protected BellemexEventSystem events;
+    protected bool active;
 
     void Awake() {
         cube = GetComponent<CubeManager>();
@@ -38,6 +35,16 @@ public class VideoCubeMode : MonoBehaviour, ICubeMode {
     public bool IsActive() {
         return active;
     }
+}
+
+/// <summary>
+/// Plays the ad video on the cube and reports load, start, end and, on a reward cube, the reward.
+/// Lives on the cube beside its CubeManager and BellemexEventSystem.
+/// </summary>
+public class VideoCubeMode : CubeModeBase, ICubeMode {
+
+    public MediaPlayer videoPlayer;
+    public string videoURL;
 
     public void Enter() {
         // Entered from outside (AutoStartRewarded): become the cube's mode and start through the
@@ -85,24 +92,11 @@ public class VideoCubeMode : MonoBehaviour, ICubeMode {
 /// Shows a notification on the cube: its textures while entered, the defaults again on exit.
 /// Notify reports the gaze click and enters this mode on the cube.
 /// </summary>
-public class NotificationCubeMode : MonoBehaviour, ICubeMode {
+public class NotificationCubeMode : CubeModeBase, ICubeMode {
 
     public Texture frontTexture;
     public Texture sideTexture;
     public Texture topTexture;
-
-    private CubeManager cube;
-    private BellemexEventSystem events;
-    private bool active;
-
-    void Awake() {
-        cube = GetComponent<CubeManager>();
-        events = GetComponent<BellemexEventSystem>();
-    }
-
-    public bool IsActive() {
-        return active;
-    }
 
     public void Enter() {
         active = true;
