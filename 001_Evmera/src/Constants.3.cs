@@ -75,7 +75,7 @@ namespace Evmera
 			{
 				get
 				{
-					return Session.Settings.maxAngleForClick;
+					return (float)Session.Settings.maxAngleForClick;
 				}
 			}
 
@@ -83,7 +83,7 @@ namespace Evmera
 			{
 				get
 				{
-					return Session.Settings.timeoutDuration;
+					return (float)Session.Settings.timeoutDuration;
 				}
 			}
 
@@ -91,7 +91,7 @@ namespace Evmera
 			{
 				get
 				{
-					return Session.Settings.playButtonScale;
+					return (float)Session.Settings.playButtonScale;
 				}
 			}
 		}
@@ -136,7 +136,7 @@ namespace Evmera
 			{
 				get
 				{
-					return Session.Settings.vrMinimalOverlapArea;
+					return (float)Session.Settings.vrMinimalOverlapArea;
 				}
 			}
 
@@ -144,7 +144,7 @@ namespace Evmera
 			{
 				get
 				{
-					return Session.Settings.vrMaximumOverlapArea;
+					return (float)Session.Settings.vrMaximumOverlapArea;
 				}
 			}
 
@@ -152,7 +152,7 @@ namespace Evmera
 			{
 				get
 				{
-					return Session.Settings.vrMaxMinOverlapDifference;
+					return (float)Session.Settings.vrMaxMinOverlapDifference;
 				}
 			}
 
@@ -160,7 +160,7 @@ namespace Evmera
 			{
 				get
 				{
-					return Session.Settings.arMinimalOverlapArea;
+					return (float)Session.Settings.arMinimalOverlapArea;
 				}
 			}
 
@@ -168,7 +168,7 @@ namespace Evmera
 			{
 				get
 				{
-					return Session.Settings.arMaximumOverlapArea;
+					return (float)Session.Settings.arMaximumOverlapArea;
 				}
 			}
 
@@ -176,7 +176,7 @@ namespace Evmera
 			{
 				get
 				{
-					return Session.Settings.arMaxMinOverlapDifference;
+					return (float)Session.Settings.arMaxMinOverlapDifference;
 				}
 			}
 
@@ -220,7 +220,7 @@ namespace Evmera
 			{
 				get
 				{
-					return Session.Settings.localPointsScale;
+					return (float)Session.Settings.localPointsScale;
 				}
 			}
 
@@ -228,7 +228,7 @@ namespace Evmera
 			{
 				get
 				{
-					return Session.Settings.minimalVisibility;
+					return (float)Session.Settings.minimalVisibility;
 				}
 			}
 
@@ -236,7 +236,7 @@ namespace Evmera
 			{
 				get
 				{
-					return Session.Settings.durationBestCase;
+					return (float)Session.Settings.durationBestCase;
 				}
 			}
 
@@ -244,7 +244,7 @@ namespace Evmera
 			{
 				get
 				{
-					return Session.Settings.durationWorstCase;
+					return (float)Session.Settings.durationWorstCase;
 				}
 			}
 
@@ -252,7 +252,7 @@ namespace Evmera
 			{
 				get
 				{
-					return Session.Settings.durationFactor;
+					return (float)Session.Settings.durationFactor;
 				}
 			}
 
@@ -260,7 +260,7 @@ namespace Evmera
 			{
 				get
 				{
-					return Session.Settings.humanFov;
+					return (float)Session.Settings.humanFov;
 				}
 			}
 
@@ -268,7 +268,7 @@ namespace Evmera
 			{
 				get
 				{
-					return Session.Settings.defaultVisibilityFactor;
+					return (float)Session.Settings.defaultVisibilityFactor;
 				}
 			}
 
@@ -276,7 +276,7 @@ namespace Evmera
 			{
 				get
 				{
-					return Session.Settings.defaultOccludingFactor;
+					return (float)Session.Settings.defaultOccludingFactor;
 				}
 			}
 
@@ -284,7 +284,7 @@ namespace Evmera
 			{
 				get
 				{
-					return Session.Settings.updateCanvasInterval;
+					return (float)Session.Settings.updateCanvasInterval;
 				}
 			}
 
@@ -292,7 +292,7 @@ namespace Evmera
 			{
 				get
 				{
-					return Session.Settings.upperBound;
+					return (float)Session.Settings.upperBound;
 				}
 			}
 
@@ -300,7 +300,7 @@ namespace Evmera
 			{
 				get
 				{
-					return Session.Settings.lowerBound;
+					return (float)Session.Settings.lowerBound;
 				}
 			}
 
@@ -308,7 +308,7 @@ namespace Evmera
 			{
 				get
 				{
-					return Session.Settings.angleSpan;
+					return (float)Session.Settings.angleSpan;
 				}
 			}
 
@@ -377,7 +377,7 @@ namespace Evmera
 			{
 				get
 				{
-					return Session.Settings.visibilityCheckInterval;
+					return (float)Session.Settings.visibilityCheckInterval;
 				}
 			}
 
@@ -393,7 +393,7 @@ namespace Evmera
 			{
 				get
 				{
-					return Session.Settings.minimumAllowedBlockingOpacity;
+					return (float)Session.Settings.minimumAllowedBlockingOpacity;
 				}
 			}
 
@@ -401,7 +401,7 @@ namespace Evmera
 			{
 				get
 				{
-					return Session.Settings.impressionDuration;
+					return (float)Session.Settings.impressionDuration;
 				}
 			}
 
@@ -409,7 +409,7 @@ namespace Evmera
 			{
 				get
 				{
-					return Session.Settings.minimumLightFactor;
+					return (float)Session.Settings.minimumLightFactor;
 				}
 			}
 
@@ -417,7 +417,7 @@ namespace Evmera
 			{
 				get
 				{
-					return Session.Settings.maximumLightFactor;
+					return (float)Session.Settings.maximumLightFactor;
 				}
 			}
 		}
@@ -430,7 +430,7 @@ namespace Evmera
 			{
 				get
 				{
-					return Session.Settings.visibilityCheckInterval;
+					return (float)Session.Settings.visibilityCheckInterval;
 				}
 			}
 
@@ -438,7 +438,7 @@ namespace Evmera
 			{
 				get
 				{
-					return Session.Settings.overlapCheckInterval;
+					return (float)Session.Settings.overlapCheckInterval;
 				}
 			}
 		}

@@ -62,7 +62,7 @@ namespace Evmera
 			{
 				get
 				{
-					return Session.Settings.heartbeatDelay;
+					return (float)Session.Settings.heartbeatDelay;
 				}
 			}
 

@@ -470,10 +470,8 @@ namespace Evmera.Checks
                             Vector3 planeNormal = graphic.forwardDirection;
                             Vector3 planeOrigin = graphic.position;
                             float denominator = planeNormal.x * rayDirection.x + planeNormal.y * rayDirection.y + planeNormal.z * rayDirection.z;
-                            // This is true for every denominator except exactly Mathf.Epsilon, so
-                            // a ray parallel to the plane (denominator 0) still divides and gives
-                            // an infinite or NaN distance.
-                            if (denominator > Mathf.Epsilon || denominator < Mathf.Epsilon)
+                            // A ray parallel to the plane (denominator 0) cannot hit it.
+                            if (denominator > Mathf.Epsilon || denominator < -Mathf.Epsilon)
                             {
                                 float t = (planeNormal.x * (planeOrigin.x - rayOrigin.x) + planeNormal.y * (planeOrigin.y - rayOrigin.y) + planeNormal.z * (planeOrigin.z - rayOrigin.z)) / denominator;
                                 float hitDist = t;
