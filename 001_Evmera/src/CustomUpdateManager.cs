@@ -18,7 +18,7 @@ namespace Evmera
         public static event Action onStaticAfterRenderingUpdateEvent;
 
         /// <summary>
-        /// Raised when the SDK is torn down, with the check camera.
+        /// Raised when the SDK is torn down with the check camera's scene.
         /// </summary>
         public static event Action onStaticDestroyEvent;
 
@@ -33,10 +33,14 @@ namespace Evmera
             onStaticAfterRenderingUpdateEvent?.Invoke();
         }
 
-        internal static void Destroy()
+        internal static void ClearFrameEvents()
         {
             onRenderImageEvent = null;
             onAfterRenderingUpdateEvent = null;
+        }
+
+        internal static void TearDown()
+        {
             onStaticDestroyEvent?.Invoke();
         }
     }

@@ -1,11 +1,12 @@
 using System.Collections;
 using UnityEngine;
+using UnityEngine.SceneManagement;
 
 namespace Evmera
 {
     /// <summary>
     /// Turns the frame of the check camera's object into CustomUpdateManager events: at the end of
-    /// each frame the render event, then the after-rendering events; on destroy the teardown event.
+    /// each frame the render event, then the after-rendering events; when it goes, the teardown event.
     /// </summary>
     internal sealed class MonoBehaviourEventsHandler : MonoBehaviour
     {
@@ -19,9 +20,20 @@ namespace Evmera
             }
         }
 
+        /// <summary>
+        /// Units of the same scene may go after this object, so the teardown event waits until the
+        /// scene has unloaded.
+        /// </summary>
         private void OnDestroy()
         {
-            CustomUpdateManager.Destroy();
+            CustomUpdateManager.ClearFrameEvents();
+            SceneManager.sceneUnloaded += OnSceneUnloaded;
+        }
+
+        private static void OnSceneUnloaded(Scene scene)
+        {
+            SceneManager.sceneUnloaded -= OnSceneUnloaded;
+            CustomUpdateManager.TearDown();
         }
     }
 }

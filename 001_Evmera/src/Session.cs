@@ -45,14 +45,17 @@ namespace Evmera
         }
 
         /// <summary>
-        /// Ends the session and its heartbeats. The token and settings stay for reports still on
-        /// their way.
+        /// Ends the session and its heartbeats; a sign-in under way is answered as failed. The token
+        /// and settings stay for reports still on their way.
         /// </summary>
         public static void Deactivate()
         {
+            bool wasSigningIn = signingIn;
             IsActive = false;
             signingIn = false;
             generation++;
+            if (wasSigningIn)
+                onActivated?.Invoke(false);
         }
 
         private static void OnSignedIn(int current, bool ok, string token, Communication.Models.Settings settings)
