@@ -1,8 +1,5 @@
 using System;
-using System.Runtime.CompilerServices;
 using Evmera.Communication;
-
-[assembly: InternalsVisibleTo("Tests")]
 
 namespace Evmera
 {
