@@ -1,7 +1,5 @@
 // Rules of the SDK's session and ad delivery (issue 10).
-using System;
 using System.Linq;
-using System.Text;
 using Evmera;
 using EvmeraServer;
 using Newtonsoft.Json.Linq;
@@ -154,7 +152,7 @@ namespace Tests
             Assert.NotEqual(first, second);
             Assert.Single(Impressions(second));
 
-            UnityEngine.Object.Destroy(unit.gameObject);
+            Object.Destroy(unit.gameObject);
             Engine.Run(0.5f);
             Assert.Equal(new[] { first, second }, Bodies("api/destroyUntis").Last()["adIds"].Select(i => (string)i));
         }
