@@ -18,7 +18,6 @@ namespace Tests
     public abstract class EvmeraTest : EngineTest
     {
         protected readonly AdServer Server = new AdServer(0);
-        protected readonly List<string> Logs = new List<string>();
         readonly string resources;
 
         protected EvmeraTest()
@@ -30,11 +29,8 @@ namespace Tests
             // Each test is a fresh start of the app: the hosts decoded from the keys are kept for its life.
             foreach (string field in new[] { "hostReleaseAddress", "hostSandboxAddress" })
                 typeof(Constants.CommunicationManager).GetField(field, BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
-            Application.logMessageReceived += OnLog;
             Engine.RegisterScene("evmera-empty", () => { });
         }
-
-        void OnLog(string message, string stack, LogType type) { Logs.Add(message); }
 
         protected void WriteSettings(SDKMode mode, Evmera.Environment environment, string releaseKey, string sandboxKey)
         {
@@ -50,7 +46,6 @@ namespace Tests
             Engine.Step();
             Engine.Step();
             Session.Deactivate();
-            Application.logMessageReceived -= OnLog;
             Resources.Folders.Remove(resources);
             Server.Dispose();
             base.Dispose();
