@@ -20,8 +20,10 @@ namespace Tests
     {
         protected ParkTest()
         {
-            // The billing controller is a static of the code; nothing else clears it between engine resets.
+            // The billing controller and the last ride bundle are statics of the code; nothing else clears them
+            // between engine resets.
             typeof(CloudManager).GetField("m_StoreController", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+            typeof(LORDAVIO.AssetBundles.Behaviours.BundleSceneLoader).GetField("_lastSceneBundle", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
         }
 
         protected static MyParkManager OpenPark(bool tutorial = false)
@@ -39,7 +41,7 @@ namespace Tests
             return Ready();
         }
 
-        static MyParkManager Ready()
+        protected static MyParkManager Ready()
         {
             MyParkManager pm = null;
             Assert.True(Engine.RunUntil(() => (pm = Object.FindObjectOfType<MyParkManager>()) != null && pm.IsCloudReadyReadyForUpdates() && !pm.rootLoading.gameObject.activeSelf, 10));

@@ -134,7 +134,7 @@ public class MainMenuManager : MonoBehaviour {
 	private IEnumerator _OpenMyParkRide(string sceneName) {
         rootLoading.SetActive(true);
 		yield return new WaitForSeconds(0.05f);
-		LoadMyParkAssetsManager.LoadParkScene(sceneName, true);
+		MyParkRideManager.OpenRide(sceneName);
 	}
 
 	private void AddChannelToUI(ChannelInfo chi, int channel) {

@@ -37,6 +37,7 @@ public class MyParkRideManager : MonoBehaviour
 
     public static void OpenRide(string id)
     {
+        _openForPreview = false;
         LoadMyParkAssetsManager.LoadParkScene(id, true);
     }
 

@@ -1,5 +1,5 @@
 // Scenes of the theme park (jobs 10-15): mythemepark (lists of rides and shops, marketing, ticket price, stats,
-// the day simulator, the tutorial and the currency shop).
+// the day simulator, the tutorial and the currency shop) and the menu's unlock-all panel.
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;
@@ -244,6 +244,27 @@ namespace Player
             pack.txtPrice = Build.Text("Price", pack.transform);
             Build.Button("BuyPack", pack.transform, pack.ClickBuy, "BUY");
             pack.processingOverlay = Build.Text("Processing", pack.transform, "PROCESSING...", false).gameObject;
+        }
+
+        /// <summary>The menu's unlock-all panel, and the cloud manager it prices and buys through.</summary>
+        [SceneExtension("menu")]
+        static void UnlockAll(Transform canvas)
+        {
+            // The cloud manager keeps itself across scenes; a scene adds one only when none is kept yet.
+            if (Object.FindObjectOfType<CloudManager>() == null)
+            {
+                var cm = Build.Add<CloudManager>("CloudManager");
+                cm.autoInitialize = false;
+                cm.defaultVirtualCurrency = MyParkManager.CASHID;
+            }
+            var unlock = Build.UI("UnlockAllPanel", canvas, false).AddComponent<UIUnlockAll>();
+            Build.Text("Title", unlock.transform, "UNLOCK EVERY RIDE");
+            unlock.txtPrice = Build.Text("Price", unlock.transform);
+            unlock.butBuy = Build.Button("BuyUnlockAll", unlock.transform, unlock.ClickBuy, "BUY");
+            unlock.rootPurchasing = Build.Text("Purchasing", unlock.transform, "PURCHASING...").gameObject;
+            Build.Button("PlayPark", unlock.transform, unlock.ClickPlay, "PLAY MY THEME PARK");
+            Build.Button("CloseUnlockAll", unlock.transform, unlock.ClickClose, "CLOSE");
+            UnityEventTools.AddBoolPersistentListener(Build.Button("UnlockAll", canvas, null, "UNLOCK ALL RIDES").onClick, unlock.gameObject.SetActive, true);
         }
     }
 }

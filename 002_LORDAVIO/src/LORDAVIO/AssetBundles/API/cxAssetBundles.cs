@@ -168,7 +168,7 @@ namespace LORDAVIO.AssetBundles.API {
 			// Reads the number after "CRC:" made of spaces and digits; e.g. "CRC: 1234\n" gives "
 			// 1234".
 			int start = manifest.IndexOf("CRC:");
-			if (start >= -1) {
+			if (start < 0) { return res; } else {
 				start = start + 4;
 			}
 
@@ -186,7 +186,7 @@ namespace LORDAVIO.AssetBundles.API {
 			string res = string.Empty;
 
 			int start = manifest.IndexOf("serializedVersion:");
-			if (start >= -1) {
+			if (start < 0) { return res; } else {
 				start = start + 18;
 			}
 
@@ -204,7 +204,7 @@ namespace LORDAVIO.AssetBundles.API {
 
 			int start = manifest.IndexOf(" Hash:");
 
-			if (start >= -1) {
+			if (start < 0) { return res; } else {
 				start = start + 6;
 			}
 
