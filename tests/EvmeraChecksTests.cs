@@ -149,7 +149,7 @@ namespace Tests
                 Assert.Same(small.rectTransform, grid.GetGraphics(4, cell).Single().rectTransform);
             Assert.Empty(grid.GetGraphics(4, new Vector2(250f, 40f)));
             Assert.Empty(grid.GetGraphics(4, new Vector2(600f, 60f)));
-            Assert.Empty(grid.GetGraphics(0, new Vector2(150f, 60f)).Where(g => g.rectTransform == small.rectTransform));
+            Assert.DoesNotContain(grid.GetGraphics(0, new Vector2(150f, 60f)), g => g.rectTransform == small.rectTransform);
         }
 
         static Canvas[] FindCanvases() { return Object.FindObjectsOfType<Canvas>(); }

@@ -222,7 +222,7 @@ namespace Tests
         [Fact]
         public void RemoteBundlesLoadDependenciesFirstAndFillTheirProgressSlots()
         {
-            Server("shared", "shared park assets", "rides", "park ride scenes");
+            Server("shared", "shared park assets", "shared.manifest", Manifest("shared park assets"), "rides", "park ride scenes", "rides.manifest", Manifest("park ride scenes"));
             BundleSceneLoader loader = LoadPark("ferris_wheel");
             loader.bundleURL = "rides";
             loader.bundleDependeciesURL = new[] { "shared" };
@@ -239,38 +239,26 @@ namespace Tests
         }
 
         [Fact]
-        public void TheManifestGivesTheRemoteCrcAndAWrongOneFailsTheLoad()
+        public void TheRemoteCrcComesFromTheManifestAndAWrongOneFailsTheLoad()
         {
-            string bytes = "park ride scenes";
-            uint crc = Crc32(Encoding.UTF8.GetBytes(bytes));
-            Server("rides", bytes, "rides.manifest", "ManifestFileVersion: 0\nCRC: " + crc + "\nHashes:\n  AssetFileHash:\n    serializedVersion: 2\n    Hash: 0a1b\n",
+            Server("rides", "park ride scenes", "rides.manifest", Manifest("park ride scenes") + "Hashes:\n  AssetFileHash:\n    serializedVersion: 2\n    Hash: 0a1b\n",
                 "wrong", "other park rides", "wrong.manifest", "ManifestFileVersion: 0\nCRC: 12345\n", "nocrc.manifest", "CRC 2871235\n");
+            BundleSceneLoader loader = LoadPark("airplane");
+            loader.bundleURL = "wrong";
+            loader.checkAppUpdateOnFail = false;
+            Assert.True(Engine.RunUntil(() => Shown("Failed/Text") != null, 3));
+            Assert.Contains(Logs, l => l.StartsWith("CRC Mismatch. Provided 3039"));
 
-            RemoteBundleInfo info = null;
-            cxAssetBundles.LoadRemoteBundleInfo("rides", i => info = i);
-            Assert.True(Engine.RunUntil(() => info != null, 3));
-            Assert.Equal(crc, info.crc);
-            Assert.Equal(Profile().assetBundleServerURL + "rides", info.url);
-            Assert.Equal("rides", LoadBundle("rides", info.crc).name);
-
-            cxAssetBundles.LoadRemoteBundleInfo("wrong", i => info = i);
-            Assert.True(Engine.RunUntil(() => info.crc == 12345, 3));
-            Assert.Null(LoadBundle("wrong", info.crc));
+            LoadPark("ferris_wheel").bundleURL = "rides";
+            WaitForScene("ferris_wheel");
 
             string error = null;
-            cxAssetBundles.LoadRemoteBundleInfo("nocrc", i => info = i, e => error = e);
+            cxAssetBundles.LoadRemoteBundleInfo("nocrc", i => { }, e => error = e);
             Assert.True(Engine.RunUntil(() => error != null, 3));
             Assert.Equal("Failed to parse CRC", error);
         }
 
-        static AssetBundle LoadBundle(string name, uint crc)
-        {
-            AssetBundle bundle = null;
-            bool done = false;
-            cxAssetBundles.LoadRemoteBundle(name, crc, b => { bundle = b; done = true; }, e => done = true);
-            Assert.True(Engine.RunUntil(() => done, 3));
-            return bundle;
-        }
+        static string Manifest(string bundle) { return "ManifestFileVersion: 0\nCRC: " + Crc32(Encoding.UTF8.GetBytes(bundle)) + "\n"; }
 
         static uint Crc32(byte[] data)
         {

@@ -323,7 +323,7 @@ namespace LORDAVIO.AssetBundles.Behaviours
                 },
                 delegate (string failed)
                 {
-                    _handleThisProgress = cxAssetBundles.LoadRemoteBundle(url,
+                    cxAssetBundles.LoadRemoteBundleInfo(url, (RemoteBundleInfo info) => _handleThisProgress = cxAssetBundles.LoadRemoteBundle(url, info.crc,
                     (AssetBundle done) =>
                     {
                         _handleThisProgress = null;
@@ -348,12 +348,12 @@ namespace LORDAVIO.AssetBundles.Behaviours
                     (string remoteFailed) =>
                     {
                         completed = true;
-                    });
+                    }), (string remoteFailed) => completed = true);
                 });
             }
             else
             {
-                _handleThisProgress = cxAssetBundles.LoadRemoteBundle(url,
+                cxAssetBundles.LoadRemoteBundleInfo(url, (RemoteBundleInfo info) => _handleThisProgress = cxAssetBundles.LoadRemoteBundle(url, info.crc,
                 (AssetBundle done) =>
                 {
                     _handleThisProgress = null;
@@ -379,7 +379,7 @@ namespace LORDAVIO.AssetBundles.Behaviours
                 (string failed) =>
                 {
                     completed = true;
-                });
+                }), (string failed) => completed = true);
             }
 
             // Holds LoadBundles until some callback sets completed; if neither callback ever runs,
