@@ -53,6 +53,9 @@ namespace Player
 
             var ride = Build.Add<MyParkRideManager>("ParkRide");
             ride.rootVR = Build.Object("VRObjects", null, false);
+            // The ad SDK's unit, which the ride shows in VR unless the build flag noEvmera is set.
+            Build.Object("AdUnit", ride.rootVR.transform).transform.position = new Vector3(0f, 2f, 8f);
+            ride.rootVR.transform.Find("AdUnit").gameObject.AddComponent<Evmera.Unit>();
             ride.mainUI = Build.Canvas("RideMenu");
             Transform ui = ride.mainUI.transform;
             Build.Text("Title", ui, "MY PARK RIDE");
