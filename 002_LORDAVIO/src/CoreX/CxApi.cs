@@ -239,6 +239,7 @@ namespace CoreX
             {
                 yield return null;
                 _enabled = enable;
+                UnityEngine.XR.XRSettings.enabled = enable;
                 _switching = false;
                 UniversalVRViewer viewer = FindObjectOfType<UniversalVRViewer>();
                 Camera cam = Camera.main;
