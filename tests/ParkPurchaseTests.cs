@@ -19,8 +19,6 @@ namespace Tests
 {
     public class ParkPurchaseTests : ParkTest
     {
-        static string ActiveScene { get { return SceneManager.GetActiveScene().name; } }
-
         static void OpenMenu()
         {
             Engine.LoadFirstScene("fetch-content");
@@ -30,7 +28,7 @@ namespace Tests
 
         static void WaitForScene(string name, float seconds = 5)
         {
-            Assert.True(Engine.RunUntil(() => ActiveScene == name, seconds), name);
+            RunUntilScene(name, seconds);
             Engine.Step();
         }
 

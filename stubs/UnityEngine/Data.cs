@@ -60,7 +60,6 @@ namespace UnityEngine
             foreach (string folder in Folders)
             {
                 if (!Directory.Exists(folder)) continue;
-                string dir = Path.GetDirectoryName(Path.Combine(folder, wanted));
                 string stem = Path.GetFileName(wanted);
                 string found = FindDirectory(folder, wanted.Contains("/") ? wanted.Substring(0, wanted.LastIndexOf('/')) : "");
                 if (found == null) continue;
