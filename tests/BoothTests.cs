@@ -19,7 +19,6 @@ namespace Tests
 
         int Count(string text) { return Logs.Count(l => l.Contains(text)); }
 
-        static string Scene { get { return ActiveScene; } }
 
         static MediaPlayer Player { get { return Object.FindObjectOfType<MediaPlayer>(); } }
 
@@ -35,9 +34,7 @@ namespace Tests
 
         void ToMenu()
         {
-            Engine.LoadFirstScene("fetch-content");
-            Assert.True(Engine.RunUntil(() => Scene == "menu", 30f));
-            Engine.Step();
+            StartApp(30f);
         }
 
         /// <summary>Runs until the given number of items have started playing.</summary>
@@ -76,7 +73,7 @@ namespace Tests
             Click("List/0");
 
             UntilStarted(1);
-            Assert.Equal("booth", Scene);
+            Assert.Equal("booth", ActiveScene);
             Assert.Contains("video=https://media.example.com/rides/coaster-loop-360.mp4", Logs.Last(l => l.Contains("video-started")));
             Assert.True(Active("Surround360"));
             Assert.Equal(90f, Yaw, 1);
@@ -88,7 +85,7 @@ namespace Tests
 
             Engine.PressKey(KeyCode.Escape);
             Engine.Run(0.5f);
-            Assert.Equal("menu", Scene);
+            Assert.Equal("menu", ActiveScene);
         }
 
         [Fact]
@@ -204,7 +201,7 @@ namespace Tests
             Assert.Equal(Message, GameObject.Find("Message/Text").GetComponent<Text>().text);
             Assert.False(Active("Surround360"));
 
-            Assert.True(Engine.RunUntil(() => Scene == "menu", 120f));
+            RunUntilScene("menu", 120f);
             Assert.Equal(6, Count("video loading error"));
             Assert.Equal(0, Count("video-started"));
         }
@@ -264,8 +261,8 @@ namespace Tests
             ToMenu();
             BoothManager.OpenBooth(7);
 
-            Assert.True(Engine.RunUntil(() => Scene == "booth", 5f));
-            Assert.True(Engine.RunUntil(() => Scene == "menu", 3f));
+            RunUntilScene("booth", 5f);
+            RunUntilScene("menu", 3f);
             Assert.Equal(1, Count("Ads: experience ad (Normal) shown before menu"));
             Assert.Equal(0, Count("video-started") + Count("video loading error"));
         }
@@ -281,8 +278,8 @@ namespace Tests
 
             Engine.PressKey(KeyCode.Escape);
             Engine.Run(0.5f);
-            Assert.Equal("exit-vr", Scene);
-            Assert.True(Engine.RunUntil(() => Scene == "menu", 5f));
+            Assert.Equal("exit-vr", ActiveScene);
+            RunUntilScene("menu", 5f);
             Assert.False(CxApi.VR.IsVREnabled());
         }
     }

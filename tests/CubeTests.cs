@@ -142,9 +142,7 @@ namespace Tests
         [Fact]
         public void MenuShowsOneAdCubeButtonAtATimeAndSelectGroupSwitchesOnlyItsGroup()
         {
-            Engine.LoadFirstScene("fetch-content");
-            Assert.True(Engine.RunUntil(() => SceneManager.GetActiveScene().name == "menu", 20f));
-            Engine.Step();
+            StartApp();
             var pair = Find<SelectVisibilityHandler>();
             GameObject expand = pair.showWhenUnselected, close = pair.showWhenSelcted;
             Assert.Equal("AdCubeClose", close.name);

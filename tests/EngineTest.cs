@@ -47,9 +47,12 @@ namespace Tests
                 .Concat(new[] { new CoreX.AppSettings.Variable { name = name, value = value } }).ToArray();
         }
 
-        protected static GameObject Find(string path)
+        /// <summary>Starts the app at fetch-content and runs it into the menu's first frame.</summary>
+        protected static void StartApp(float maxSeconds = 20f)
         {
-            return Engine.LiveObjects().FirstOrDefault(g => g.activeInHierarchy && (g.name == path || Engine.PathOf(g).EndsWith("/" + path)));
+            Engine.LoadFirstScene("fetch-content");
+            RunUntilScene("menu", maxSeconds);
+            Engine.Step();
         }
 
         public virtual void Dispose()

@@ -46,16 +46,14 @@ namespace Tests
 
         int Logged(string message) { return Logs.Count(l => l == message); }
 
-        static string Scene { get { return SceneManager.GetActiveScene().name; } }
-
-        static bool Shown(string line) { return Engine.DescribeScreen().Contains(line); }
-
-        static void StartApp()
+        /// <summary>The menu after its first half second (the corner ad and survey have loaded).</summary>
+        static void OpenMenu()
         {
-            Engine.LoadFirstScene("fetch-content");
-            Assert.True(Engine.RunUntil(() => Scene == "menu", 20));
+            StartApp();
             Engine.Run(0.5f);
         }
+
+        static bool Shown(string line) { return Engine.DescribeScreen().Contains(line); }
 
         static string Versions(params string[] entries)
         {
@@ -82,12 +80,12 @@ namespace Tests
         [Fact]
         public void CornerBannerLoadsAndShowsInTheMenuAndClosesWithIt()
         {
-            StartApp();
+            OpenMenu();
             Assert.Equal(AdState.AdReady, cxAds.GetLayoutAdState(LayoutAdType.CornerAd));
             Assert.Equal(1, Logged("Analytics: ad-impression admob placement=6 shown=True"));
 
             Engine.PressKey(KeyCode.Escape);
-            Assert.True(Engine.RunUntil(() => Scene == "exit-menu", 1));
+            RunUntilScene("exit-menu", 1);
             Assert.Equal(AdState.NoAd, cxAds.GetLayoutAdState(LayoutAdType.CornerAd));
         }
 
@@ -96,14 +94,14 @@ namespace Tests
         {
             server.Xml = Versions(Version("2.5.0", "2.0.0", platform: "android", profile: "googleplay"));
             Engine.LoadFirstScene("fetch-content");
-            Assert.True(Engine.RunUntil(() => Scene == "update-app", 20));
+            RunUntilScene("update-app", 20);
             Assert.True(Shown("Canvas/Recommended/Message: A new version is available."));
             Assert.True(Engine.Click("Recommended/Update"));
             Assert.Equal(new[] { Store }, Engine.OpenedUrls);
 
             Assert.True(Engine.Click("Skip"));
             Assert.True(Engine.RunUntil(() => Shown("Canvas/UpdateAvailable: A new version is available."), 5));
-            Assert.Equal("menu", Scene);
+            Assert.Equal("menu", ActiveScene);
             Assert.Equal(2, server.Requests.Count);
             Assert.DoesNotContain(server.Requests, r => r.Contains("@@rnd@@"));
         }
@@ -111,13 +109,13 @@ namespace Tests
         [Fact]
         public void ACompletedSurveyUnlocksAllChannelsInTheReloadedMenu()
         {
-            StartApp();
+            OpenMenu();
             Assert.False(Shown("Canvas/List/7/Tile/Title: Sponsored Ride"));
             Assert.True(Engine.Click("SurveyButton"));
             Pollfish.HostCompleteSurvey();
 
-            Assert.True(Engine.RunUntil(() => Scene == "fetch-content", 1));
-            Assert.True(Engine.RunUntil(() => Scene == "menu", 20));
+            RunUntilScene("fetch-content", 1);
+            RunUntilScene("menu", 20);
             Engine.Step();
             Assert.True(Shown("Canvas/List/7/Tile/Title: Sponsored Ride"));
             Assert.True(Shown("Canvas/List/8/Tile/Title: Ocean Dive"));
@@ -170,7 +168,7 @@ namespace Tests
             AdLogic.PreloadStartup();
             AdLogic.TryShowAdBeforeRide(true, "fetch-failed");
             Engine.Step();
-            Assert.Equal("fetch-failed", Scene);
+            Assert.Equal("fetch-failed", ActiveScene);
             Assert.Equal(new[] { "Ads: ad shown (3D)" }, Logs);
             try
             {
@@ -293,7 +291,7 @@ namespace Tests
         [Fact]
         public void ASurveyClosedUnfinishedDropsTheCallbackAndANewOneIsRequested()
         {
-            StartApp();
+            OpenMenu();
             Assert.True(Engine.Click("SurveyButton"));
             Pollfish.HostCloseSurvey();
             Engine.Step();
@@ -302,7 +300,7 @@ namespace Tests
             Assert.True(Engine.RunUntil(() => GameObject.Find("SurveyButton") != null, 1));
             UnityEngine.Object.FindObjectOfType<SurveyListener>().surveyCompleted("false,100");
             Engine.Run(1f);
-            Assert.Equal("menu", Scene);
+            Assert.Equal("menu", ActiveScene);
             Assert.Equal(0, Logged("UnlockRides"));
             Assert.Equal(1, PlayerPrefs.GetInt("survey_unlock", 1));
         }
@@ -314,7 +312,7 @@ namespace Tests
             Engine.LoadFirstScene("fetch-content");
             Engine.Run(1f);
             Pollfish.HostSurveyAvailable = true;
-            Assert.True(Engine.RunUntil(() => Scene == "menu", 20));
+            RunUntilScene("menu", 20);
             Engine.Run(1f);
             Assert.Null(GameObject.Find("SurveyButton"));
             Assert.Equal(0, Logged("PollfishEventListener: Survey was received - Playful Survey: false with survey Price: 100"));
@@ -324,7 +322,7 @@ namespace Tests
         public void DisabledSurveysUnlockEveryChannelAndRequestNone()
         {
             PlayerPrefs.SetInt("survey_unlock", 0);
-            StartApp();
+            OpenMenu();
             Assert.True(Shown("Canvas/List/8/Tile/Title: Ocean Dive"));
             Assert.Null(GameObject.Find("SurveyButton"));
             Assert.Equal(0, Logged("PollfishEventListener: Survey was received - Playful Survey: false with survey Price: 100"));
@@ -334,7 +332,7 @@ namespace Tests
         public void QuickSurveyRestoresTheStoredChoiceAndTracksOnlyARealOne()
         {
             PlayerPrefs.SetInt("survey1", 1);
-            StartApp();
+            OpenMenu();
             var quick = UnityEngine.Object.FindObjectOfType<QuickSurvey>();
             Assert.True(quick.option2.isOn);
             Assert.NotNull(GameObject.Find("QuickSurvey/Thanks"));

@@ -19,20 +19,13 @@ namespace Tests
 {
     public class ParkPurchaseTests : ParkTest
     {
-        static void OpenMenu()
-        {
-            Engine.LoadFirstScene("fetch-content");
-            Assert.True(Engine.RunUntil(() => ActiveScene == "menu", 20));
-            Engine.Step();
-        }
-
         static void WaitForScene(string name, float seconds = 5)
         {
             RunUntilScene(name, seconds);
             Engine.Step();
         }
 
-        static BuildProfile Profile() { return Resources.Load<BuildProfile>("CoreX/Profiles/googleplay"); }
+        static BuildProfile Profile() { return CxApi.Settings.BuildProfile; }
 
         /// <summary>A folder of files the build profile's bundle server points at, as file:// URLs.</summary>
         string Server(params string[] namesAndTexts)
@@ -78,7 +71,7 @@ namespace Tests
         [Fact]
         public void UnlockAllIsPricedByTheStoreAndOncePaidUnlocksEveryRide()
         {
-            OpenMenu();
+            StartApp();
             Click("UnlockAll");
             Assert.True(Engine.RunUntil(() => Shown("UnlockAllPanel/Price") == "$2.99", 5));
             Assert.True(Engine.Click("BuyUnlockAll"));
@@ -100,7 +93,7 @@ namespace Tests
         [Fact]
         public void RideTilesFollowOwnershipAndALockedOneShowsTheTeaser()
         {
-            OpenMenu();
+            StartApp();
             Assert.Equal("LOCKED", Shown("airplane/locked"));
             Click("carousel");
             Assert.NotNull(Shown("ParkTeaser/Text"));

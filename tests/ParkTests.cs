@@ -52,13 +52,9 @@ namespace Tests
         /// <summary>The text shown at a path (or the end of one), or null when nothing is shown there.</summary>
         protected static string Shown(string path)
         {
-            foreach (string line in Engine.DescribeScreen().Skip(1))
-            {
-                int i = line.IndexOf(": ", StringComparison.Ordinal);
-                string p = line.Substring(0, i);
-                if (p == path || p.EndsWith("/" + path)) return line.Substring(i + 2);
-            }
-            return null;
+            Text shown = Engine.LiveObjects().Where(g => g.activeInHierarchy && Engine.IsAt(g, path))
+                .Select(g => g.GetComponent<Text>()).FirstOrDefault(t => t != null && t.enabled);
+            return shown != null ? shown.text : null;
         }
 
         protected static void Click(string name)

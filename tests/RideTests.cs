@@ -23,7 +23,6 @@ namespace Tests
             base.Dispose();
         }
 
-        static string Scene { get { return SceneManager.GetActiveScene().name; } }
         static TrackCart Cart { get { return Object.FindObjectOfType<TrackCart>(); } }
         static GameObject Lever { get { return Object.FindObjectOfType<CartManager>().rootLeverUI; } }
         static GameObject EndMenu { get { return Object.FindObjectOfType<Ride3DManager>().rootCompleteMenu; } }
@@ -52,11 +51,9 @@ namespace Tests
 
         static void FromMenu(string button, string scene)
         {
-            Engine.LoadFirstScene("fetch-content");
-            Assert.True(Engine.RunUntil(() => Scene == "menu", 15));
-            Engine.Step();
+            StartApp(15f);
             Assert.True(Engine.Click(button));
-            Assert.True(Engine.RunUntil(() => Scene == scene, 2));
+            RunUntilScene(scene, 2);
             Engine.Step();
         }
 
@@ -94,7 +91,7 @@ namespace Tests
 
             Assert.True(Engine.Click("Exit"));
             Engine.Step();
-            Assert.Equal("menu", Scene);
+            Assert.Equal("menu", ActiveScene);
         }
 
         [Fact]
@@ -173,7 +170,7 @@ namespace Tests
             Engine.PressKey(KeyCode.Escape);
             Engine.Step();
             Engine.Step();
-            Assert.Equal("menu", Scene);
+            Assert.Equal("menu", ActiveScene);
 
             Open("fantasy1");
             Assert.True(Engine.Click("VR"));
@@ -181,7 +178,7 @@ namespace Tests
             Engine.PressKey(KeyCode.Escape);
             Engine.Step();
             Engine.Step();
-            Assert.Equal("exit-vr", Scene);
+            Assert.Equal("exit-vr", ActiveScene);
         }
 
         [Fact]

@@ -17,13 +17,6 @@ namespace Tests
             typeof(MainMenuManager).GetField("expanded", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, false);
         }
 
-        static void StartApp()
-        {
-            Engine.LoadFirstScene("fetch-content");
-            RunUntilScene("menu");
-            Engine.Step();
-        }
-
         static string[] MenuRows()
         {
             return Engine.LiveObjects().Where(g => g.activeInHierarchy && g.transform.parent != null && g.transform.parent.name == "List" && g.name != "ExpandMore")
@@ -39,11 +32,11 @@ namespace Tests
             Assert.Equal(5, FetchContent.unlockedVideos);
             // Channel 2 is a ride scene, 3 an action that doesn't count, 7 and 8 are past the five unlocked.
             Assert.Equal(new[] { "0", "1", "3", "4", "5", "6" }, MenuRows());
-            Assert.Equal("PLAY NOW", Find("3/Action/Text").GetComponent<UnityEngine.UI.Text>().text);
-            Assert.NotNull(Find("0/Tile/@new@"));
-            Assert.Null(Find("0/Tile/@updated@"));
-            Assert.NotNull(Find("1/Tile/@updated@"));
-            Assert.Equal("v2.4.0", Find("Version").GetComponent<UnityEngine.UI.Text>().text);
+            Assert.Equal("PLAY NOW", GameObject.Find("3/Action/Text").GetComponent<UnityEngine.UI.Text>().text);
+            Assert.NotNull(GameObject.Find("0/Tile/@new@"));
+            Assert.Null(GameObject.Find("0/Tile/@updated@"));
+            Assert.NotNull(GameObject.Find("1/Tile/@updated@"));
+            Assert.Equal("v2.4.0", GameObject.Find("Version").GetComponent<UnityEngine.UI.Text>().text);
             Assert.Contains("Notification 1 in 86400 s: NEW RIDE AVAILABLE - A new Rollercoaster Ride is available for you!", Logs);
         }
 
@@ -81,13 +74,13 @@ namespace Tests
             SetVariable("morechannels", "off");
             StartApp();
             Assert.Equal(new[] { "4" }, MenuRows());
-            Assert.Null(Find("ExpandMore"));
+            Assert.Null(GameObject.Find("ExpandMore"));
 
             SetVariable("morechannels", "expand");
             Engine.LoadFirstScene("menu");
             Engine.Step();
             Assert.Equal(new[] { "4" }, MenuRows());
-            Assert.Equal("ExpandMore", Find("List").transform.GetChild(Find("List").transform.childCount - 1).name);
+            Assert.Equal("ExpandMore", GameObject.Find("List").transform.GetChild(GameObject.Find("List").transform.childCount - 1).name);
 
             Assert.True(Engine.Click("ExpandMore"));
             Engine.Run(0.2f);
@@ -137,11 +130,11 @@ namespace Tests
             RunUntilScene("channels-vr");
             Engine.Step();
 
-            string[] row1 = Find("Row1").GetComponentsInChildren<UnityEngine.UI.Button>().Select(b => b.name).ToArray();
-            string[] row2 = Find("Row2").GetComponentsInChildren<UnityEngine.UI.Button>().Select(b => b.name).ToArray();
+            string[] row1 = GameObject.Find("Row1").GetComponentsInChildren<UnityEngine.UI.Button>().Select(b => b.name).ToArray();
+            string[] row2 = GameObject.Find("Row2").GetComponentsInChildren<UnityEngine.UI.Button>().Select(b => b.name).ToArray();
             Assert.Equal(new[] { "0", "1", "2" }, row1);
             Assert.Equal(new[] { "4", "5", "6", "7", "8" }, row2);
-            Assert.Equal("Ocean Dive", Find("8/Title").GetComponent<UnityEngine.UI.Text>().text);
+            Assert.Equal("Ocean Dive", GameObject.Find("8/Title").GetComponent<UnityEngine.UI.Text>().text);
 
             Engine.PressKey(KeyCode.Escape);
             RunUntilScene("exit-vr", 1f);
@@ -156,14 +149,14 @@ namespace Tests
             UpdateAppManager.OpenUpdateManager(true, "https://play.google.com/store/apps/details?id=com.example.vrcoaster");
             RunUntilScene("update-app", 1f);
             Engine.Step();
-            Assert.Null(Find("Recommended"));
+            Assert.Null(GameObject.Find("Recommended"));
             Assert.True(Engine.Click("Update"));
             Assert.Equal("https://play.google.com/store/apps/details?id=com.example.vrcoaster", Engine.OpenedUrls.Single());
 
             UpdateAppManager.OpenUpdateManager(false, "");
             Engine.Step();
             Engine.Step();
-            Assert.Null(Find("Required"));
+            Assert.Null(GameObject.Find("Required"));
             Assert.True(Engine.Click("Skip"));
             RunUntilScene("menu", 1f);
         }

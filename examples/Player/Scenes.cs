@@ -1,6 +1,7 @@
 // Registers every scene builder of the Player: a static method marked [Scene("name")] creates the
 // objects of that scene, as Unity would load them from the scene file.
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using UnityEngine.Hosting;
@@ -24,21 +25,28 @@ namespace Player
 
     public static class Scenes
     {
+        /// <summary>The Player's static methods, each with the attributes of type T it carries; read once.</summary>
+        static IEnumerable<KeyValuePair<MethodInfo, T>> Marked<T>() where T : Attribute
+        {
+            return methods.SelectMany(m => m.GetCustomAttributes(typeof(T), false).Cast<T>().Select(a => new KeyValuePair<MethodInfo, T>(m, a)));
+        }
+
+        static readonly MethodInfo[] methods = typeof(Scenes).Assembly.GetTypes()
+            .SelectMany(t => t.GetMethods(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic)).ToArray();
+
+        static readonly KeyValuePair<MethodInfo, SceneExtensionAttribute>[] extensions = Marked<SceneExtensionAttribute>().ToArray();
+
         /// <summary>Runs the extensions registered for a scene, under its root object.</summary>
         public static void Extend(string scene, UnityEngine.Transform root)
         {
-            foreach (MethodInfo m in typeof(Scenes).Assembly.GetTypes().SelectMany(t => t.GetMethods(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic)))
-                foreach (SceneExtensionAttribute a in m.GetCustomAttributes(typeof(SceneExtensionAttribute), false))
-                    if (a.Name == scene) ((Action<UnityEngine.Transform>)Delegate.CreateDelegate(typeof(Action<UnityEngine.Transform>), m))(root);
+            foreach (KeyValuePair<MethodInfo, SceneExtensionAttribute> e in extensions)
+                if (e.Value.Name == scene) ((Action<UnityEngine.Transform>)Delegate.CreateDelegate(typeof(Action<UnityEngine.Transform>), e.Key))(root);
         }
 
         public static void RegisterAll()
         {
-            foreach (MethodInfo m in typeof(Scenes).Assembly.GetTypes().SelectMany(t => t.GetMethods(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic)))
-                foreach (SceneAttribute a in m.GetCustomAttributes(typeof(SceneAttribute), false))
-                {
-                    Engine.RegisterScene(a.Name, (Action)Delegate.CreateDelegate(typeof(Action), m));
-                }
+            foreach (KeyValuePair<MethodInfo, SceneAttribute> s in Marked<SceneAttribute>())
+                Engine.RegisterScene(s.Value.Name, (Action)Delegate.CreateDelegate(typeof(Action), s.Key));
         }
     }
 }

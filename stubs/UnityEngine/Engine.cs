@@ -203,20 +203,27 @@ namespace UnityEngine.Hosting
             if (constructionDepth > 0) { g.underConstruction = true; constructing.Add(g); }
         }
 
-        internal static IEnumerable<GameObject> LiveGameObjects() { return gameObjects.Where(g => !g.destroyed).ToArray(); }
-
-        /// <summary>Every object of the loaded scenes, active or not, for the host to inspect.</summary>
-        public static IEnumerable<GameObject> LiveObjects() { return LiveGameObjects(); }
+        /// <summary>Every object of the loaded scenes, active or not, in creation order.</summary>
+        public static IEnumerable<GameObject> LiveObjects() { return gameObjects.Where(g => !g.destroyed).ToArray(); }
 
         internal static IEnumerable<Object> FindLiveObjects(Type type)
         {
-            foreach (GameObject g in LiveGameObjects())
+            foreach (GameObject g in LiveObjects())
             {
                 if (!g.activeInHierarchy || g.underConstruction) continue;
                 if (type.IsInstanceOfType(g)) { yield return g; continue; }
                 foreach (Component c in g.components.ToArray())
                     if (!c.destroyed && type.IsInstanceOfType(c)) yield return c;
             }
+        }
+
+        /// <summary>Whether the object has that name, or its path ends with that path ("List/3"; from the root with a leading "/").</summary>
+        public static bool IsAt(GameObject g, string nameOrPath)
+        {
+            if (!nameOrPath.Contains("/")) return g.name == nameOrPath;
+            string path = PathOf(g);
+            if (nameOrPath.StartsWith("/")) return path == nameOrPath.Substring(1);
+            return path == nameOrPath || path.EndsWith("/" + nameOrPath);
         }
 
         public static string PathOf(GameObject g)
@@ -473,9 +480,9 @@ namespace UnityEngine.Hosting
         /// <summary>Presses the active, interactable button or toggle on the object of that name (or path end, "a/b").</summary>
         public static bool Click(string objectName)
         {
-            foreach (GameObject g in LiveGameObjects())
+            foreach (GameObject g in LiveObjects())
             {
-                if (!g.activeInHierarchy || (g.name != objectName && !(objectName.Contains("/") && PathOf(g).EndsWith("/" + objectName)))) continue;
+                if (!g.activeInHierarchy || !IsAt(g, objectName)) continue;
                 var button = g.GetComponent<UI.Button>();
                 if (button != null && button.isActiveAndEnabled && button.interactable) { button.Press(); return true; }
                 var toggle = g.GetComponent<UI.Toggle>();
@@ -488,7 +495,7 @@ namespace UnityEngine.Hosting
         public static IEnumerable<string> DescribeScreen()
         {
             yield return "scene: " + (activeScene != null ? activeScene.name : "");
-            foreach (GameObject g in LiveGameObjects())
+            foreach (GameObject g in LiveObjects())
             {
                 if (!g.activeInHierarchy) continue;
                 var text = g.GetComponent<UI.Text>();

@@ -194,24 +194,14 @@ namespace UnityEngine
 
         public static GameObject Find(string name)
         {
-            foreach (GameObject g in Engine.LiveGameObjects())
-            {
-                if (!g.activeInHierarchy) continue;
-                if (name.Contains("/"))
-                {
-                    string path = name.TrimStart('/');
-                    if (Engine.PathOf(g).EndsWith(path) && (name.StartsWith("/") ? Engine.PathOf(g) == path : true)) return g;
-                }
-                else if (g.name == name) return g;
-            }
-            return null;
+            return Engine.LiveObjects().FirstOrDefault(g => g.activeInHierarchy && Engine.IsAt(g, name));
         }
 
         public static GameObject FindWithTag(string tag) { return FindGameObjectsWithTag(tag).FirstOrDefault(); }
 
         public static GameObject[] FindGameObjectsWithTag(string tag)
         {
-            return Engine.LiveGameObjects().Where(g => g.activeInHierarchy && g.tag == tag).ToArray();
+            return Engine.LiveObjects().Where(g => g.activeInHierarchy && g.tag == tag).ToArray();
         }
 
         internal override void OnEngineDestroy()
