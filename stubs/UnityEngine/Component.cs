@@ -75,6 +75,7 @@ namespace UnityEngine
     {
         [NonSerialized] internal bool started;
         [NonSerialized] internal Messages.Set messages;
+        [NonSerialized] internal Action updateCall, lateUpdateCall;
 
         public bool useGUILayout { get; set; }
 

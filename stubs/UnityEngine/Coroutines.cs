@@ -106,7 +106,6 @@ namespace UnityEngine.Hosting
             running.Clear();
             invokes.Clear();
             inEndOfFrame = false;
-            Messages.Forget();
         }
 
         internal static Coroutine Start(MonoBehaviour owner, IEnumerator routine)

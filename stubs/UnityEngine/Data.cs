@@ -100,12 +100,12 @@ namespace UnityEngine
 
         public static Object Load(string path, Type systemTypeInstance)
         {
+            string key = path.Replace('\\', '/').Trim('/').ToLowerInvariant() + "|" + systemTypeInstance.FullName;
+            Object cached;
+            if (cache.TryGetValue(key, out cached) && cached) return cached;
             string file = FindFile(path);
             if (file == null) return null;
             Type type = systemTypeInstance == typeof(Object) ? DefaultType(file) : systemTypeInstance;
-            string key = file + "|" + type.FullName;
-            Object cached;
-            if (cache.TryGetValue(key, out cached) && cached) return cached;
             Object asset = Create(file, type);
             if (asset != null)
             {

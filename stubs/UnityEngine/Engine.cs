@@ -392,13 +392,21 @@ namespace UnityEngine.Hosting
             }
         }
 
-        static void ForEachBehaviour(Func<Messages.Set, System.Reflection.MethodInfo> pick, bool requireStarted)
+        /// <summary>Update (or LateUpdate) of every started, enabled behaviour, through delegates bound once.</summary>
+        static void RunUpdates(bool late)
         {
             foreach (MonoBehaviour b in behaviours.ToArray())
             {
-                if (b.destroyed || !b.enableCalled || (requireStarted && !b.started)) continue;
-                System.Reflection.MethodInfo m = pick(Messages.For(b));
-                if (m != null) Messages.CallFast(b, m);
+                if (b.destroyed || !b.enableCalled || !b.started) continue;
+                Action call = late ? b.lateUpdateCall : b.updateCall;
+                if (call == null)
+                {
+                    System.Reflection.MethodInfo m = late ? Messages.For(b).LateUpdate : Messages.For(b).Update;
+                    if (m == null) continue;
+                    call = Messages.Bind(b, m);
+                    if (late) b.lateUpdateCall = call; else b.updateCall = call;
+                }
+                call();
             }
         }
 
@@ -423,9 +431,9 @@ namespace UnityEngine.Hosting
             WaitForIO();
             Input.BeginFrame();
             RunStarts();
-            ForEachBehaviour(s => s.Update, true);
+            RunUpdates(false);
             Scheduler.RunFrame();
-            ForEachBehaviour(s => s.LateUpdate, true);
+            RunUpdates(true);
             ProcessDestroys();
             Camera.RenderAll();
             Scheduler.RunEndOfFrame();

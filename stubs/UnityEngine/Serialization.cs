@@ -19,7 +19,6 @@ namespace UnityEngine.Hosting
         }
 
         static readonly Dictionary<Type, Set> cache = new Dictionary<Type, Set>();
-        static readonly Dictionary<MethodInfo, Dictionary<MonoBehaviour, Action>> fast = new Dictionary<MethodInfo, Dictionary<MonoBehaviour, Action>>();
 
         internal static Set For(MonoBehaviour b)
         {
@@ -65,19 +64,17 @@ namespace UnityEngine.Hosting
             return null;
         }
 
-        /// <summary>Calls a parameterless void message through a cached delegate (Update runs every frame).</summary>
-        internal static void CallFast(MonoBehaviour b, MethodInfo m)
+        /// <summary>A parameterless message as a delegate, for those that run every frame (Update).</summary>
+        internal static Action Bind(MonoBehaviour b, MethodInfo m)
         {
-            if (m.ReturnType != typeof(void)) { Call(b, m); return; }
-            Dictionary<MonoBehaviour, Action> perObject;
-            if (!fast.TryGetValue(m, out perObject)) fast[m] = perObject = new Dictionary<MonoBehaviour, Action>(ReferenceComparer.Instance);
-            Action a;
-            if (!perObject.TryGetValue(b, out a)) perObject[b] = a = (Action)Delegate.CreateDelegate(typeof(Action), b, m);
-            try { a(); }
-            catch (Exception e) { Debug.LogException(e); }
+            if (m.ReturnType != typeof(void)) return () => Call(b, m);
+            var a = (Action)Delegate.CreateDelegate(typeof(Action), b, m);
+            return () =>
+            {
+                try { a(); }
+                catch (Exception e) { Debug.LogException(e); }
+            };
         }
-
-        internal static void Forget() { fast.Clear(); }
 
         internal static object Invoke(MonoBehaviour b, string name, object arg)
         {
@@ -90,13 +87,6 @@ namespace UnityEngine.Hosting
         {
             MethodInfo m = Find(b.GetType(), name, arg == null ? 0 : 1) ?? Find(b.GetType(), name, 0);
             if (m != null) Call(b, m, m.GetParameters().Length == 0 ? new object[0] : new[] { arg });
-        }
-
-        sealed class ReferenceComparer : IEqualityComparer<MonoBehaviour>
-        {
-            internal static readonly ReferenceComparer Instance = new ReferenceComparer();
-            public bool Equals(MonoBehaviour a, MonoBehaviour b) { return ReferenceEquals(a, b); }
-            public int GetHashCode(MonoBehaviour o) { return System.Runtime.CompilerServices.RuntimeHelpers.GetHashCode(o); }
         }
     }
 
