@@ -37,10 +37,6 @@ namespace UnityEngine
 
         public T[] GetComponentsInParent<T>() { return owner.GetComponentsInParent<T>(); }
 
-        public void SendMessage(string methodName) { owner.SendMessage(methodName); }
-
-        public void SendMessage(string methodName, object value) { owner.SendMessage(methodName, value); }
-
         // Engine hooks for built-in components (cameras, canvases); scripts use Unity's messages.
         [NonSerialized] internal bool awoken;
         [NonSerialized] internal bool enableCalled;
@@ -88,14 +84,6 @@ namespace UnityEngine
                 return null;
             }
             return Scheduler.Start(this, routine);
-        }
-
-        public Coroutine StartCoroutine(string methodName) { return StartCoroutine(methodName, null); }
-
-        public Coroutine StartCoroutine(string methodName, object value)
-        {
-            object r = Messages.Invoke(this, methodName, value);
-            return r is IEnumerator ? StartCoroutine((IEnumerator)r) : null;
         }
 
         public void StopCoroutine(Coroutine routine) { Scheduler.Stop(routine); }

@@ -125,8 +125,6 @@ namespace UnityEngine.Hosting
 
         public static bool HasScene(string name) { return name != null && builders.ContainsKey(name); }
 
-        public static IEnumerable<string> SceneNames { get { return builders.Keys; } }
-
         /// <summary>Loads a scene now, as the player does with its first scene.</summary>
         public static void LoadFirstScene(string name)
         {
