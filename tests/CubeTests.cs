@@ -17,10 +17,12 @@ namespace Tests
         static T Find<T>() where T : Object { return Object.FindObjectOfType<T>(); }
 
         [Fact]
-        public void RewardedCubeStartsByItselfAndCallbackTestLogsVideoStartAndReward()
+        public void TheMenusTestButtonOpensTheRewardedCubeWhichStartsByItselfAndCallbackTestLogsVideoStartAndReward()
         {
             MediaPlayer.DurationSeconds = 5f;
-            Engine.LoadFirstScene("Sample_Scene");
+            StartApp();
+            Assert.True(Engine.Click("Test"));
+            RunUntilScene("Sample_Scene", 1f);
             Engine.Run(1f);
             Assert.Contains("Callback: Video started", Logs);
             Assert.DoesNotContain("Callback: Reward user", Logs);

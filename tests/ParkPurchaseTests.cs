@@ -87,6 +87,7 @@ namespace Tests
             Assert.True(MyParkManager.CheckRideOwnershipOffline("ferris_wheel"));
             Assert.Contains(Inventory().Inventory, i => i.ItemId == "thrills_unlock_all");
             WaitForScene("menu", 20);
+            Assert.Equal(int.MaxValue, FetchContent.unlockedVideos);
             Assert.Null(Shown("carousel/locked"));
         }
 

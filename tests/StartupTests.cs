@@ -52,7 +52,7 @@ namespace Tests
         }
 
         [Fact]
-        public void UnlocksGrowWithTheDaysSinceTheFirstRunAndUnlockAllOpensEverything()
+        public void UnlocksGrowWithTheDaysSinceTheFirstRun()
         {
             string past = DateTime.Now.AddDays(-1).ToBinary().ToString();
             PlayerPrefs.SetString("tmday1", past);
@@ -61,11 +61,6 @@ namespace Tests
             StartApp();
             Assert.Equal(9, FetchContent.unlockedVideos);
             Assert.Equal(new[] { "0", "1", "3", "4", "5", "6", "7", "8" }, MenuRows());
-
-            PlayerPrefs.SetString("tmday7", DateTime.Now.AddDays(3).ToBinary().ToString());
-            PlayerPrefs.SetString("ors", "thrills_unlock_all".GetHashCode() + ";");
-            StartApp();
-            Assert.Equal(int.MaxValue, FetchContent.unlockedVideos);
         }
 
         [Fact]

@@ -6,6 +6,7 @@ using UnityEngine.UI;
 using UnityEngine.SceneManagement;
 using UnityEngine;
 using CoreX;
+using Newtonsoft.Json;
 using RenderHeads.Media.AVProVideo;
 
 /// <summary>

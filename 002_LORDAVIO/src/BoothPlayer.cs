@@ -2,6 +2,7 @@ using UnityEngine.UI;
 using UnityEngine.SceneManagement;
 using UnityEngine;
 using CoreX;
+using RenderHeads.Media.AVProVideo;
 
 public class BoothPlayer : MonoBehaviour
 {
@@ -42,7 +43,7 @@ public class BoothPlayer : MonoBehaviour
                 {
                         Debug.LogError("No player found!");
                 }
-                return foundToken != null ? foundToken.gameObject : null;
+                return foundToken.gameObject;
         }
 
         /// <summary>

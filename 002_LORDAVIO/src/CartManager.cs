@@ -2,6 +2,7 @@ using CoreX;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
+using uAudio;
 
 public class CartManager : MonoBehaviour {
 

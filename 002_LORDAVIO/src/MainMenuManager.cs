@@ -6,6 +6,7 @@ using CoreX;
 using System;
 using LORDAVIO.Ads.API;
 using UnityEngine.SceneManagement;
+using Newtonsoft.Json.Linq;
 
 /// <summary>
 /// Main menu scene controller. Builds the channel list from FetchContent.channels by cloning a

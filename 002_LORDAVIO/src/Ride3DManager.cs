@@ -2,6 +2,7 @@ using UnityEngine;
 using System.Collections;
 using UnityEngine.SceneManagement;
 
+using Admix;
 using CoreX;
 using ZenFulcrum.Track;
 
@@ -231,7 +232,9 @@ public class Ride3DManager : MonoBehaviour
 			CxApi.Analytics.TrackEvent("start-vr");
 		}
 		else
-		CxApi.Analytics.TrackEvent("start-nonvr");
+		{
+			CxApi.Analytics.TrackEvent("start-nonvr");
+		}
 		CxApi.Analytics.TrackEvent("select-3dride", new System.Collections.Generic.Dictionary<string, object>
                 {
 					{"ride", Application.loadedLevelName},

@@ -2,7 +2,9 @@ using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.SceneManagement;
 
+using ZenFulcrum.Track;
 
+using PlayFab.ClientModels;
 
 
 /// <summary>

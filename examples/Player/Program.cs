@@ -44,16 +44,22 @@ namespace Player
                     if (Enum.TryParse(arg, true, out key)) { Engine.PressKey(key); Engine.Step(); Engine.Step(); }
                     else Console.WriteLine("unknown key " + arg);
                     break;
+                case "axis":
+                    string[] axis = arg.Split(' ');
+                    float value;
+                    if (axis.Length == 2 && float.TryParse(axis[1], NumberStyles.Float, CultureInfo.InvariantCulture, out value)) Engine.SetAxis(axis[0], value);
+                    else Console.WriteLine("usage: axis NAME VALUE");
+                    break;
                 case "show":
                     if (arg.Length == 0) { foreach (string s in Engine.DescribeScreen()) Console.WriteLine(s); break; }
                     GameObject g = GameObject.Find(arg);
-                    Console.WriteLine(g == null ? "no active object named " + arg : arg + ": position " + g.transform.position + ", scale " + g.transform.localScale);
+                    Console.WriteLine(g == null ? "no active object named " + arg : arg + ": position " + g.transform.position + ", rotation " + g.transform.eulerAngles + ", scale " + g.transform.localScale);
                     break;
                 case "quit":
                     Application.Quit();
                     break;
                 default:
-                    Console.WriteLine("commands: wait SECONDS, click NAME, key KEY, show [NAME], quit");
+                    Console.WriteLine("commands: wait SECONDS, click NAME[#N], key KEY, axis NAME VALUE, show [NAME], quit");
                     break;
             }
         }

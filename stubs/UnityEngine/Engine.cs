@@ -483,16 +483,20 @@ namespace UnityEngine.Hosting
 
         public static void SetAxis(string axis, float value) { Input.SetAxis(axis, value); }
 
-        /// <summary>Presses the active, interactable button or toggle on the object of that name (or path end, "a/b").</summary>
+        /// <summary>Presses the active, interactable button or toggle on the object of that name (or path end, "a/b");
+        /// "NAME#N" presses it on the Nth active object of that name, counted in creation order.</summary>
         public static bool Click(string objectName)
         {
+            int nth = 0, hash = objectName.LastIndexOf('#');
+            if (hash > 0 && int.TryParse(objectName.Substring(hash + 1), out nth)) objectName = objectName.Substring(0, hash);
             foreach (GameObject g in LiveObjects())
             {
-                if (!g.activeInHierarchy || !IsAt(g, objectName)) continue;
+                if (!g.activeInHierarchy || !IsAt(g, objectName) || --nth > 0) continue;
                 var button = g.GetComponent<UI.Button>();
                 if (button != null && button.isActiveAndEnabled && button.interactable) { button.Press(); return true; }
                 var toggle = g.GetComponent<UI.Toggle>();
                 if (toggle != null && toggle.isActiveAndEnabled && toggle.interactable) { toggle.isOn = !toggle.isOn; return true; }
+                if (nth == 0) return false;
             }
             return false;
         }

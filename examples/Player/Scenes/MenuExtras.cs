@@ -1,6 +1,6 @@
 // The menu's extras (jobs 9, 18, 19): the corner banner, the update checker and its status, the
 // survey button and the quick survey; the survey objects of fetch-content, which reads whether
-// surveys were disabled; and the survey plugin's own panel while a survey is open.
+// surveys were disabled; and the place of the survey plugin's own panel (stubs/Pollfish).
 using LORDAVIO.Ads.Behaviours;
 using LORDAVIO.AppUpdates.Behaviours;
 using UnityEngine;
@@ -65,13 +65,5 @@ namespace Player
             Build.OnClick(go.AddComponent<Button>(), quick.OnToggle, option);
             return go.AddComponent<Toggle>();
         }
-    }
-
-    /// <summary>Stands in for the survey plugin's panel over the app: shown while its survey is open.</summary>
-    class SurveyPanel : MonoBehaviour
-    {
-        public GameObject panel;
-
-        void Update() { panel.SetActive(Pollfish.HostSurveyOpen); }
     }
 }

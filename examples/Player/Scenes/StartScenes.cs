@@ -58,6 +58,7 @@ namespace Player
             Build.OnClick(Build.Button("Tip1", canvas, null, "TIP"), menu.OpenTip, 1);
             Build.Button("AdCube", canvas, menu.OnExpandAdCube, "AD CUBE");
             Build.Button("AdCubeClose", canvas, menu.OnCloseAdCube, "CLOSE CUBE");
+            Build.Button("Test", canvas, menu.ClickTest, "TEST");
             Scenes.Extend("menu", canvas);
         }
 
