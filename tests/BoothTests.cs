@@ -68,7 +68,6 @@ namespace Tests
         [Fact]
         public void AChannelFromTheMenuPlaysItsItemsInTurnAndBackReturnsToTheMenu()
         {
-            Streams("coasterYT360", Mp4(360, "https://cdn.example.com/night-360.mp4"), Mp4(2160, "https://cdn.example.com/night-2160.mp4"));
             ToMenu();
             Click("List/0");
 
@@ -81,7 +80,7 @@ namespace Tests
             UntilStarted(2, MediaPlayer.DurationSeconds + 15f);
             Assert.Equal(1, Count("video-completed"));
             Assert.Contains("video=https://www.youtube.com/watch?v=coasterYT360", Logs.Last(l => l.Contains("video-started")));
-            Assert.Equal("https://cdn.example.com/night-2160.mp4", YoutubeVideo.lastURL);
+            Assert.Equal("https://streams.example.com/coasterYT360/266-2160.mp4", YoutubeVideo.lastURL);
 
             Engine.PressKey(KeyCode.Escape);
             Engine.Run(0.5f);
@@ -213,12 +212,11 @@ namespace Tests
             VideoInfo v720 = Mp4(720, "https://cdn.example.com/a-720.mp4");
             VideoInfo v1080 = Mp4(1080, "https://cdn.example.com/a-1080.mp4");
             var v313 = new VideoInfo { FormatCode = 313, DownloadUrl = "https://cdn.example.com/a-313.webm" };
-            Streams("all", audio, v720, v1080, Mp4(2160, "https://cdn.example.com/a-2160.mp4"));
             Streams("with313", audio, v720, v1080, v313);
             Streams("without2160", audio, v720, v1080);
             ToMenu();
             var cases = new[] {
-                new { id = "all", quality = 1080, played = v1080.DownloadUrl },
+                new { id = "coasterYT360", quality = 1080, played = "https://streams.example.com/coasterYT360/137-1080.mp4" },
                 new { id = "with313", quality = 2160, played = v313.DownloadUrl },
                 new { id = "without2160", quality = 2160, played = v1080.DownloadUrl },
             };

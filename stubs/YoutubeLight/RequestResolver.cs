@@ -1,8 +1,11 @@
 // Stand-in for the YoutubeLight resolver (YouTube video id to direct stream URLs). YouTube can't be
-// reached here: it answers from a table the host fills, and not at all for other videos.
+// reached here: it answers from a table read from YoutubeLight/YoutubeVideos.json next to the program
+// (to which the host may add), and not at all for other videos.
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.IO;
+using Newtonsoft.Json;
 using UnityEngine;
 using UnityEngine.Hosting;
 
@@ -22,10 +25,16 @@ namespace YoutubeLight
 
     public class RequestResolver : MonoBehaviour
     {
-        /// <summary>Host control: the streams of each known video, by video id.</summary>
-        public static readonly Dictionary<string, List<VideoInfo>> Videos = new Dictionary<string, List<VideoInfo>>();
+        /// <summary>Host control: the streams of each known video, by video id; the file's again after each reset.</summary>
+        public static Dictionary<string, List<VideoInfo>> Videos = Load();
 
-        static RequestResolver() { Engine.Resetting += () => Videos.Clear(); }
+        static RequestResolver() { Engine.Resetting += () => Videos = Load(); }
+
+        static Dictionary<string, List<VideoInfo>> Load()
+        {
+            string path = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "YoutubeLight", "YoutubeVideos.json");
+            return JsonConvert.DeserializeObject<Dictionary<string, List<VideoInfo>>>(File.ReadAllText(path));
+        }
 
         public List<VideoInfo> videoInfos = new List<VideoInfo>();
 

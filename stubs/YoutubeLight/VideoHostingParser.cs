@@ -1,5 +1,5 @@
 // Stand-in for the video-hosting link parser that ships beside YoutubeLight: it answers from the same
-// host table (RequestResolver.Videos), looking a link up by its "v=" id, and fails for other links.
+// table (RequestResolver.Videos, from YoutubeVideos.json), looking a link up by its "v=" id, and fails for other links.
 using System;
 using System.Collections;
 using System.Collections.Generic;
