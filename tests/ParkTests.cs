@@ -18,10 +18,12 @@ namespace Tests
     /// <summary>Opens the park and reads and presses what a player sees; seeds the game server through its client.</summary>
     public abstract class ParkTest : EngineTest
     {
-        protected ParkTest()
+        protected ParkTest() { ClearStatics(); }
+
+        /// <summary>The billing controller and the last ride bundle are statics of the code; a new process starts
+        /// without them, but nothing else clears them between engine resets.</summary>
+        protected static void ClearStatics()
         {
-            // The billing controller and the last ride bundle are statics of the code; nothing else clears them
-            // between engine resets.
             typeof(CloudManager).GetField("m_StoreController", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
             typeof(LORDAVIO.AssetBundles.Behaviours.BundleSceneLoader).GetField("_lastSceneBundle", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
         }
@@ -233,6 +235,22 @@ namespace Tests
             Assert.Equal("TAKE RIDE", Shown(airplane, "TakeRide/Text"));
             Assert.True(MyParkManager.CheckRideOwnershipOffline("airplane"));
             Assert.Equal(30, Inventory().VirtualCurrency["DI"]);
+        }
+
+        [Fact]
+        public void StartingAgainOverTheSameDataKeepsBalancesOwnedItemsAndRunningBuilds()
+        {
+            OpenPark();
+            Press(Panel("Airplane"), "Purchase/Buy");
+            Application.Quit();
+            Engine.Reset(DataFolder);
+            ClearStatics();
+
+            MyParkManager pm = OpenPark();
+            Assert.Equal("15,000", Shown("Header/Cash"));
+            Assert.Equal("60", Shown("Header/Crowns"));
+            Assert.Equal(new[] { "Airplane", "--", "Carousel", "Ferris Wheel" }, List(pm.rootRidesListContainer));
+            Assert.StartsWith("5:59:", Shown(Panel("Airplane"), "Purchase/BuildTimer"));
         }
 
         [Fact]

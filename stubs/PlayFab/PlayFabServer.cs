@@ -1,5 +1,6 @@
 // Stand-in for the PlayFab game server behind the client SDK: the title's catalogs and starting
-// balances come from PlayFab/PlayFabTitle.json next to the program; players live in memory.
+// balances come from PlayFab/PlayFabTitle.json next to the program; players (by device id) are kept in
+// PlayFabPlayers.json in the engine's data folder, read at each engine reset and written when they change.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -44,7 +45,17 @@ namespace PlayFab
         /// <summary>Host control: while true, calls sent fail with ConnectionError, as with no network.</summary>
         public static bool Offline;
 
-        static PlayFabServer() { Engine.Resetting += () => { players.Clear(); session = null; Offline = false; }; }
+        static PlayFabServer() { Read(); Engine.Resetting += () => { Read(); session = null; Offline = false; }; }
+
+        static string PlayersFile { get { return Path.Combine(Engine.DataPath, "PlayFabPlayers.json"); } }
+
+        static void Read()
+        {
+            players.Clear();
+            if (File.Exists(PlayersFile)) JsonConvert.PopulateObject(File.ReadAllText(PlayersFile), players);
+        }
+
+        static void Write() { File.WriteAllText(PlayersFile, JsonConvert.SerializeObject(players, Formatting.Indented)); }
 
         internal static string TitleId { get { return title.TitleId; } }
 
@@ -89,7 +100,7 @@ namespace PlayFab
             if (!players.TryGetValue(device, out p))
             {
                 if (request.CreateAccount != true) throw new Refusal(PlayFabErrorCode.AccountNotFound);
-                // The id is derived from the device id, so it stays the same for a device in this process.
+                // The id is derived from the device id, so it stays the same for a device.
                 byte[] hash = SHA1.Create().ComputeHash(Encoding.UTF8.GetBytes(device));
                 p = new Player
                 {
@@ -97,6 +108,7 @@ namespace PlayFab
                     Currency = new Dictionary<string, int>(title.StartingBalances)
                 };
                 players[device] = p;
+                Write();
             }
             session = p;
             return new LoginResult { PlayFabId = p.Id };
@@ -131,6 +143,7 @@ namespace PlayFab
             if (balance < price) throw new Refusal(PlayFabErrorCode.InsufficientFunds);
             p.Currency[request.VirtualCurrency] = balance - (int)price;
             Grant(p, item, price);
+            Write();
             return new PurchaseItemResult();
         }
 
@@ -138,6 +151,7 @@ namespace PlayFab
         {
             Player p = Session();
             foreach (KeyValuePair<string, string> kv in request.Data) p.Data[kv.Key] = kv.Value;
+            Write();
             return new UpdateUserDataResult();
         }
 
@@ -157,6 +171,7 @@ namespace PlayFab
             if (request.FunctionName != "AddCurrency") throw new Refusal(PlayFabErrorCode.CloudScriptNotFound);
             foreach (KeyValuePair<string, JToken> c in (JObject)JObject.FromObject(request.FunctionParameter)["currencies"])
                 p.Currency[c.Key] = (int)c.Value;
+            Write();
             return new ExecuteCloudScriptResult();
         }
 
@@ -170,6 +185,7 @@ namespace PlayFab
             CatalogItem item = Catalog(null).FirstOrDefault(i => i.ItemId == productId);
             if (item == null) throw new Refusal(PlayFabErrorCode.InvalidReceipt);
             Grant(p, item, 0);
+            Write();
             return new ValidateGooglePlayPurchaseResult();
         }
     }
