@@ -17,8 +17,6 @@ namespace UnityEngine
 
         public ReturnType CallStatic<ReturnType>(string methodName, params object[] args) { return Answer<ReturnType>(methodName, args); }
 
-        public void CallStatic(string methodName, params object[] args) { }
-
         public FieldType GetStatic<FieldType>(string fieldName) { return Answer<FieldType>(fieldName, new object[0]); }
 
         T Answer<T>(string member, object[] args)

@@ -12,34 +12,19 @@ namespace UnityEngine
     public enum RenderingPath
     {
         UsePlayerSettings = -1,
-        VertexLit = 0,
-        Forward = 1,
-        DeferredLighting = 2,
-        DeferredShading = 3
+        Forward = 1
     }
 
     [Flags]
     public enum StereoTargetEyeMask
     {
         None = 0,
-        Left = 1,
-        Right = 2,
         Both = 3
-    }
-
-    public enum CameraClearFlags
-    {
-        Skybox = 1,
-        Color = 2,
-        SolidColor = 2,
-        Depth = 3,
-        Nothing = 4
     }
 
     public enum RenderMode
     {
         ScreenSpaceOverlay = 0,
-        ScreenSpaceCamera = 1,
         WorldSpace = 2
     }
 
@@ -65,15 +50,11 @@ namespace UnityEngine
         public float orthographicSize { get; set; } = 5f;
         public float depth { get; set; }
         public int cullingMask { get; set; } = -1;
-        public CameraClearFlags clearFlags { get; set; } = CameraClearFlags.Skybox;
-        public Color backgroundColor { get; set; } = new Color(0.19f, 0.3f, 0.47f, 0f);
         public bool allowHDR { get; set; }
         public bool allowMSAA { get; set; }
         public RenderingPath renderingPath { get; set; } = RenderingPath.UsePlayerSettings;
         public StereoTargetEyeMask stereoTargetEye { get; set; } = StereoTargetEyeMask.Both;
         public RenderTexture targetTexture { get; set; }
-        public Rect rect { get { return m_Rect; } set { m_Rect = value; } }
-        public int renderedFrames { get; private set; }
 
         public float aspect
         {
@@ -120,11 +101,7 @@ namespace UnityEngine
             }
         }
 
-        public static Camera current { get; private set; }
-
         public static Camera[] allCameras { get { return enabledCameras.ToArray(); } }
-
-        public static int allCamerasCount { get { return allCameras.Length; } }
 
         float TanHalf { get { return Mathf.Tan(m_FieldOfView * 0.5f * Mathf.Deg2Rad); } }
 
@@ -169,16 +146,6 @@ namespace UnityEngine
             return new Vector3((position.x - r.x) / r.width, (position.y - r.y) / r.height, position.z);
         }
 
-        public Vector3 ViewportToWorldPoint(Vector3 position)
-        {
-            float z = position.z;
-            float x = (position.x * 2f - 1f), y = (position.y * 2f - 1f);
-            if (orthographic) return ToWorld(new Vector3(x * orthographicSize * aspect, y * orthographicSize, z));
-            return ToWorld(new Vector3(x * TanHalf * aspect * z, y * TanHalf * z, z));
-        }
-
-        public Vector3 ScreenToWorldPoint(Vector3 position) { return ViewportToWorldPoint(ScreenToViewportPoint(position)); }
-
         public Ray ViewportPointToRay(Vector3 position)
         {
             float x = (position.x * 2f - 1f), y = (position.y * 2f - 1f);
@@ -206,26 +173,13 @@ namespace UnityEngine
             if (commandBuffers.TryGetValue(evt, out list)) list.Remove(buffer);
         }
 
-        public void RemoveCommandBuffers(CameraEvent evt) { commandBuffers.Remove(evt); }
-
-        public void RemoveAllCommandBuffers() { commandBuffers.Clear(); }
-
-        public CommandBuffer[] GetCommandBuffers(CameraEvent evt)
-        {
-            List<CommandBuffer> list;
-            return commandBuffers.TryGetValue(evt, out list) ? list.ToArray() : new CommandBuffer[0];
-        }
-
         public int commandBufferCount { get { return commandBuffers.Values.Sum(l => l.Count); } }
 
         /// <summary>Renders plainly: the command buffers' steps run in event order; nothing is drawn.</summary>
         public void Render()
         {
-            current = this;
             foreach (CameraEvent evt in commandBuffers.Keys.OrderBy(e => (int)e).ToArray())
                 foreach (CommandBuffer cb in commandBuffers[evt].ToArray()) cb.Execute();
-            renderedFrames++;
-            current = null;
         }
 
         /// <summary>Called by the frame loop: each enabled camera "renders" and raises the camera callbacks.</summary>
@@ -245,38 +199,5 @@ namespace UnityEngine
     public sealed class Canvas : Behaviour
     {
         public RenderMode renderMode { get; set; } = RenderMode.ScreenSpaceOverlay;
-        public Camera worldCamera { get; set; }
-        public int sortingOrder { get; set; }
-        public float planeDistance { get; set; } = 100f;
-        public float scaleFactor { get; set; } = 1f;
-        public bool overrideSorting { get; set; }
-
-        public bool isRootCanvas
-        {
-            get { return transform.parent == null || transform.parent.GetComponentInParent<Canvas>() == null; }
-        }
-
-        public Canvas rootCanvas
-        {
-            get
-            {
-                Canvas root = this;
-                for (Transform t = transform.parent; t != null; t = t.parent)
-                {
-                    Canvas c = t.GetComponent<Canvas>();
-                    if (c != null) root = c;
-                }
-                return root;
-            }
-        }
-
-        public static void ForceUpdateCanvases() { }
-    }
-
-    public sealed class CanvasGroup : Behaviour
-    {
-        public float alpha { get; set; } = 1f;
-        public bool interactable { get; set; } = true;
-        public bool blocksRaycasts { get; set; } = true;
     }
 }

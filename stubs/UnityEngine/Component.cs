@@ -15,27 +15,15 @@ namespace UnityEngine
 
         public Transform transform { get { return owner.transform; } }
 
-        public string tag { get { return owner.tag; } set { owner.tag = value; } }
-
         public bool CompareTag(string tag) { return owner.CompareTag(tag); }
 
         public T GetComponent<T>() { return owner.GetComponent<T>(); }
 
-        public Component GetComponent(Type type) { return owner.GetComponent(type); }
-
-        public T[] GetComponents<T>() { return owner.GetComponents<T>(); }
-
         public T GetComponentInChildren<T>() { return owner.GetComponentInChildren<T>(false); }
-
-        public T GetComponentInChildren<T>(bool includeInactive) { return owner.GetComponentInChildren<T>(includeInactive); }
 
         public T[] GetComponentsInChildren<T>() { return owner.GetComponentsInChildren<T>(false); }
 
-        public T[] GetComponentsInChildren<T>(bool includeInactive) { return owner.GetComponentsInChildren<T>(includeInactive); }
-
         public T GetComponentInParent<T>() { return owner.GetComponentInParent<T>(); }
-
-        public T[] GetComponentsInParent<T>() { return owner.GetComponentsInParent<T>(); }
 
         // Engine hooks for built-in components (cameras, canvases); scripts use Unity's messages.
         [NonSerialized] internal bool awoken;
@@ -73,8 +61,6 @@ namespace UnityEngine
         [NonSerialized] internal Messages.Set messages;
         [NonSerialized] internal Action updateCall, lateUpdateCall;
 
-        public bool useGUILayout { get; set; }
-
         public Coroutine StartCoroutine(IEnumerator routine)
         {
             if (routine == null) throw new NullReferenceException("routine is null");
@@ -86,22 +72,6 @@ namespace UnityEngine
             return Scheduler.Start(this, routine);
         }
 
-        public void StopCoroutine(Coroutine routine) { Scheduler.Stop(routine); }
-
-        public void StopCoroutine(IEnumerator routine) { Scheduler.Stop(this, routine); }
-
-        public void StopAllCoroutines() { Scheduler.StopAll(this); }
-
-        public void Invoke(string methodName, float time) { Scheduler.Invoke(this, methodName, time, -1f); }
-
-        public void InvokeRepeating(string methodName, float time, float repeatRate) { Scheduler.Invoke(this, methodName, time, repeatRate); }
-
-        public void CancelInvoke() { Scheduler.CancelInvoke(this, null); }
-
-        public void CancelInvoke(string methodName) { Scheduler.CancelInvoke(this, methodName); }
-
-        public bool IsInvoking(string methodName) { return Scheduler.IsInvoking(this, methodName); }
-
-        public static void print(object message) { Debug.Log(message); }
+        public void Invoke(string methodName, float time) { Scheduler.Invoke(this, methodName, time); }
     }
 }

@@ -18,8 +18,6 @@ namespace UnityEngine
 
     public sealed class WaitForEndOfFrame : YieldInstruction { }
 
-    public sealed class WaitForFixedUpdate : YieldInstruction { }
-
     public abstract class CustomYieldInstruction : IEnumerator
     {
         public abstract bool keepWaiting { get; }
@@ -42,13 +40,6 @@ namespace UnityEngine
         public override bool keepWaiting { get { return !predicate(); } }
     }
 
-    public sealed class WaitWhile : CustomYieldInstruction
-    {
-        readonly Func<bool> predicate;
-        public WaitWhile(Func<bool> predicate) { this.predicate = predicate; }
-        public override bool keepWaiting { get { return predicate(); } }
-    }
-
     /// <summary>An operation that finishes on a later frame (scene loads, web requests, bundle loads).</summary>
     public class AsyncOperation : YieldInstruction
     {
@@ -57,8 +48,6 @@ namespace UnityEngine
 
         public bool isDone { get { return done; } }
         public virtual float progress { get { return done ? 1f : progressValue; } }
-        public int priority { get; set; }
-        public bool allowSceneActivation { get; set; } = true;
 
         public event Action<AsyncOperation> completed;
 
@@ -74,7 +63,6 @@ namespace UnityEngine
     public sealed class Coroutine : YieldInstruction
     {
         internal MonoBehaviour owner;
-        internal IEnumerator root;
         internal readonly Stack<IEnumerator> stack = new Stack<IEnumerator>();
         internal readonly List<Coroutine> waiters = new List<Coroutine>();
         internal bool finished;
@@ -98,7 +86,6 @@ namespace UnityEngine.Hosting
             internal MonoBehaviour owner;
             internal string method;
             internal float time;
-            internal float repeat;
         }
 
         internal static void Clear()
@@ -110,7 +97,7 @@ namespace UnityEngine.Hosting
 
         internal static Coroutine Start(MonoBehaviour owner, IEnumerator routine)
         {
-            var co = new Coroutine { owner = owner, root = routine };
+            var co = new Coroutine { owner = owner };
             co.stack.Push(routine);
             running.Add(co);
             Resume(co);
@@ -122,11 +109,6 @@ namespace UnityEngine.Hosting
             if (co == null) return;
             co.finished = true;
             running.Remove(co);
-        }
-
-        internal static void Stop(MonoBehaviour owner, IEnumerator routine)
-        {
-            foreach (Coroutine co in running.Where(c => c.owner == owner && c.root == routine).ToArray()) Stop(co);
         }
 
         internal static void StopAll(MonoBehaviour owner)
@@ -224,7 +206,7 @@ namespace UnityEngine.Hosting
             {
                 if (inv.owner == null) { invokes.Remove(inv); continue; }
                 if (Time.time < inv.time) continue;
-                if (inv.repeat > 0f) inv.time += inv.repeat; else invokes.Remove(inv);
+                invokes.Remove(inv);
                 Messages.Invoke(inv.owner, inv.method, null);
             }
         }
@@ -240,19 +222,9 @@ namespace UnityEngine.Hosting
             finally { inEndOfFrame = false; }
         }
 
-        internal static void Invoke(MonoBehaviour owner, string method, float time, float repeat)
+        internal static void Invoke(MonoBehaviour owner, string method, float time)
         {
-            invokes.Add(new Invocation { owner = owner, method = method, time = Time.time + time, repeat = repeat });
-        }
-
-        internal static void CancelInvoke(MonoBehaviour owner, string method)
-        {
-            invokes.RemoveAll(i => ReferenceEquals(i.owner, owner) && (method == null || i.method == method));
-        }
-
-        internal static bool IsInvoking(MonoBehaviour owner, string method)
-        {
-            return invokes.Any(i => ReferenceEquals(i.owner, owner) && i.method == method);
+            invokes.Add(new Invocation { owner = owner, method = method, time = Time.time + time });
         }
     }
 }

@@ -72,8 +72,6 @@ namespace UnityEngine.Hosting
 
         internal static SceneData ActiveScene { get { return activeScene; } set { activeScene = value; } }
 
-        internal static IEnumerable<SceneData> LoadedScenes { get { return scenes.Where(s => s.isLoaded); } }
-
         internal static SceneData SceneForNewObjects
         {
             get

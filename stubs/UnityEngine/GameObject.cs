@@ -5,7 +5,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine.Hosting;
-using UnityEngine.SceneManagement;
 
 namespace UnityEngine
 {
@@ -65,15 +64,11 @@ namespace UnityEngine
             }
         }
 
-        [Obsolete] public bool active { get { return activeInHierarchy; } set { SetActive(value); } }
-
         public int layer { get { return layerValue; } set { layerValue = value; } }
 
         public string tag { get { return tagValue; } set { tagValue = value ?? "Untagged"; } }
 
         public bool CompareTag(string tag) { return tagValue == tag; }
-
-        public Scene scene { get { return new Scene(sceneData); } }
 
         public void SetActive(bool value)
         {
@@ -114,10 +109,7 @@ namespace UnityEngine
                 return transform;
             }
             foreach (RequireComponent rc in componentType.GetCustomAttributes(typeof(RequireComponent), true))
-            {
-                foreach (Type req in new[] { rc.m_Type0, rc.m_Type1, rc.m_Type2 })
-                    if (req != null && GetComponent(req) == null) AddComponent(req);
-            }
+                if (GetComponent(rc.m_Type0) == null) AddComponent(rc.m_Type0);
             var c = (Component)Activator.CreateInstance(componentType, true);
             c.name = name;
             Attach(c);
@@ -135,16 +127,7 @@ namespace UnityEngine
             return null;
         }
 
-        public Component GetComponent(string type)
-        {
-            foreach (Component c in components)
-                if (!c.destroyed && c.GetType().Name == type) return c;
-            return null;
-        }
-
         public T[] GetComponents<T>() { return components.Where(c => !c.destroyed && c is T).Cast<T>().ToArray(); }
-
-        public Component[] GetComponents(Type type) { return components.Where(c => !c.destroyed && type.IsInstanceOfType(c)).ToArray(); }
 
         public T GetComponentInChildren<T>() { return GetComponentInChildren<T>(false); }
 
@@ -177,15 +160,6 @@ namespace UnityEngine
             return default(T);
         }
 
-        public T[] GetComponentsInParent<T>()
-        {
-            var list = new List<T>();
-            for (Transform t = transform; t != null; t = t.parent) list.AddRange(t.gameObject.GetComponents<T>());
-            return list.ToArray();
-        }
-
-        public void SendMessage(string methodName) { SendMessage(methodName, null); }
-
         public void SendMessage(string methodName, object value)
         {
             foreach (Component c in components.ToArray())
@@ -195,13 +169,6 @@ namespace UnityEngine
         public static GameObject Find(string name)
         {
             return Engine.LiveObjects().FirstOrDefault(g => g.activeInHierarchy && Engine.IsAt(g, name));
-        }
-
-        public static GameObject FindWithTag(string tag) { return FindGameObjectsWithTag(tag).FirstOrDefault(); }
-
-        public static GameObject[] FindGameObjectsWithTag(string tag)
-        {
-            return Engine.LiveObjects().Where(g => g.activeInHierarchy && g.tag == tag).ToArray();
         }
 
         internal override void OnEngineDestroy()

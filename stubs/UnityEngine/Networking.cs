@@ -19,7 +19,6 @@ namespace UnityEngine.Hosting
         internal byte[] body = new byte[0];
         internal long status;
         internal string networkError;
-        internal Dictionary<string, string> headers = new Dictionary<string, string>();
     }
 
     internal static class Transport
@@ -62,7 +61,6 @@ namespace UnityEngine.Hosting
                 HttpResponseMessage response = client.SendAsync(msg).Result;
                 result.status = (long)response.StatusCode;
                 result.body = response.Content.ReadAsByteArrayAsync().Result;
-                foreach (var h in response.Headers.Concat(response.Content.Headers)) result.headers[h.Key] = string.Join(",", h.Value);
             }
             catch (Exception e)
             {
@@ -110,7 +108,6 @@ namespace UnityEngine.Networking
     public class UploadHandler : IDisposable
     {
         internal byte[] payload;
-        public byte[] data { get { return payload; } }
         public string contentType { get; set; }
         public void Dispose() { }
     }
@@ -126,30 +123,15 @@ namespace UnityEngine.Networking
 
         public byte[] data { get { return received; } }
         public string text { get { return received == null ? null : Encoding.UTF8.GetString(received); } }
-        public bool isDone { get; internal set; }
         public void Dispose() { }
 
         internal virtual void Receive(byte[] bytes, UnityWebRequest request)
         {
             received = bytes;
-            isDone = true;
         }
     }
 
     public sealed class DownloadHandlerBuffer : DownloadHandler { }
-
-    public sealed class DownloadHandlerTexture : DownloadHandler
-    {
-        public Texture2D texture
-        {
-            get
-            {
-                var t = new Texture2D(2, 2);
-                if (received != null) t.LoadImage(received);
-                return t;
-            }
-        }
-    }
 
     public sealed class DownloadHandlerAssetBundle : DownloadHandler
     {
@@ -197,16 +179,12 @@ namespace UnityEngine.Networking
     public class UnityWebRequest : IDisposable
     {
         public const string kHttpVerbGET = "GET";
-        public const string kHttpVerbPOST = "POST";
 
         readonly Dictionary<string, string> headers = new Dictionary<string, string>();
-        Dictionary<string, string> responseHeaders = new Dictionary<string, string>();
         UnityWebRequestAsyncOperation operation;
         string errorText;
         bool networkError;
 
-        public UnityWebRequest() { method = kHttpVerbGET; }
-        public UnityWebRequest(string url) : this() { this.url = url; }
         public UnityWebRequest(string url, string method) { this.url = url; this.method = method; }
 
         public UnityWebRequest(string url, string method, DownloadHandler downloadHandler, UploadHandler uploadHandler)
@@ -221,22 +199,14 @@ namespace UnityEngine.Networking
         public string method { get; set; }
         public DownloadHandler downloadHandler { get; set; }
         public UploadHandler uploadHandler { get; set; }
-        public int timeout { get; set; }
-        public bool chunkedTransfer { get; set; }
-        public bool disposeDownloadHandlerOnDispose { get; set; } = true;
         public long responseCode { get; private set; }
         public bool isDone { get { return operation != null && operation.isDone; } }
         public bool isNetworkError { get { return networkError; } }
         public bool isHttpError { get { return responseCode >= 400; } }
         public string error { get { return errorText; } }
         public float downloadProgress { get { return isDone ? 1f : (operation != null ? 0.5f : 0f); } }
-        public float uploadProgress { get { return isDone || uploadHandler == null ? (operation != null ? 1f : 0f) : 0.5f; } }
-        public ulong downloadedBytes { get { return downloadHandler != null && downloadHandler.received != null ? (ulong)downloadHandler.received.Length : 0ul; } }
 
         public void SetRequestHeader(string name, string value) { headers[name] = value; }
-        public string GetRequestHeader(string name) { string v; return headers.TryGetValue(name, out v) ? v : null; }
-        public string GetResponseHeader(string name) { string v; return responseHeaders.TryGetValue(name, out v) ? v : null; }
-        public Dictionary<string, string> GetResponseHeaders() { return new Dictionary<string, string>(responseHeaders); }
 
         internal void SetError(string message) { errorText = message; }
 
@@ -266,7 +236,6 @@ namespace UnityEngine.Networking
                 else
                 {
                     responseCode = r.status;
-                    responseHeaders = r.headers;
                     if (responseCode >= 400) errorText = "HTTP/1.1 " + responseCode + " " + Transport.StatusText(responseCode);
                     if (downloadHandler != null) downloadHandler.Receive(r.body, this);
                 }
@@ -275,19 +244,9 @@ namespace UnityEngine.Networking
             return operation;
         }
 
-        public void Abort() { }
         public void Dispose() { }
 
         public static UnityWebRequest Get(string uri) { return new UnityWebRequest(uri, kHttpVerbGET, new DownloadHandlerBuffer(), null); }
-
-        public static UnityWebRequest Post(string uri, string postData)
-        {
-            var r = new UnityWebRequest(uri, kHttpVerbPOST, new DownloadHandlerBuffer(), new UploadHandlerRaw(Encoding.UTF8.GetBytes(postData ?? "")));
-            r.uploadHandler.contentType = "application/x-www-form-urlencoded";
-            return r;
-        }
-
-        public static UnityWebRequest GetAssetBundle(string uri) { return GetAssetBundle(uri, 0u); }
 
         public static UnityWebRequest GetAssetBundle(string uri, uint crc)
         {
@@ -314,16 +273,8 @@ namespace UnityEngine
             request.SendWebRequest();
         }
 
-        public WWW(string url, byte[] postData)
-        {
-            this.url = url;
-            request = new UnityWebRequest(url, "POST", new DownloadHandlerBuffer(), new UploadHandlerRaw(postData));
-            request.SendWebRequest();
-        }
-
         public string url { get; private set; }
         public bool isDone { get { return request.isDone; } }
-        public float progress { get { return request.downloadProgress; } }
         public override bool keepWaiting { get { return !request.isDone; } }
 
         public string error
@@ -339,7 +290,6 @@ namespace UnityEngine
 
         public byte[] bytes { get { return request.downloadHandler.data ?? new byte[0]; } }
         public string text { get { return request.isDone ? (request.downloadHandler.text ?? "") : ""; } }
-        public Dictionary<string, string> responseHeaders { get { return request.GetResponseHeaders(); } }
 
         public Texture2D texture
         {
@@ -355,11 +305,6 @@ namespace UnityEngine
         {
             if (texture == null) return;
             if (!texture.LoadImage(bytes)) Debug.LogError("WWW: the downloaded data is not an image: " + url);
-        }
-
-        public AssetBundle assetBundle
-        {
-            get { string e; return AssetBundle.FromBytes(Path.GetFileName(url), bytes, 0u, out e); }
         }
 
         public void Dispose() { request.Dispose(); }
@@ -378,8 +323,6 @@ namespace UnityEngine
 
         static AssetBundle() { Engine.Resetting += () => loaded.Clear(); }
 
-        public byte[] bytes { get; private set; }
-
         internal static AssetBundle FromBytes(string name, byte[] data, uint expectedCrc, out string error)
         {
             error = null;
@@ -397,7 +340,7 @@ namespace UnityEngine
                 Debug.LogError(error);
                 return null;
             }
-            var bundle = new AssetBundle { name = name, bytes = data, contentCrc = crc };
+            var bundle = new AssetBundle { name = name, contentCrc = crc };
             loaded[crc] = bundle;
             return bundle;
         }
@@ -418,13 +361,6 @@ namespace UnityEngine
                 r.Complete();
             });
             return r;
-        }
-
-        public static AssetBundle LoadFromFile(string path)
-        {
-            if (!File.Exists(path)) return null;
-            string e;
-            return FromBytes(Path.GetFileName(path), File.ReadAllBytes(path), 0u, out e);
         }
 
         public void Unload(bool unloadAllLoadedObjects)
@@ -464,7 +400,5 @@ namespace UnityEngine
             if (Directory.Exists(Folder)) Directory.Delete(Folder, true);
             return true;
         }
-
-        public static bool ready { get { return true; } }
     }
 }

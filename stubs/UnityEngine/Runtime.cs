@@ -17,9 +17,6 @@ namespace UnityEngine
         public static float unscaledDeltaTime { get; private set; }
         public static float realtimeSinceStartup { get; private set; }
         public static float smoothDeltaTime { get; private set; }
-        public static float timeSinceLevelLoad { get { return time; } }
-        public static float fixedDeltaTime { get; set; } = 0.02f;
-        public static float fixedTime { get { return time; } }
         public static int frameCount { get; private set; }
 
         public static float timeScale
@@ -88,28 +85,17 @@ namespace UnityEngine
 
         public static bool GetKeyDown(KeyCode key) { return down.Contains(key); }
         public static bool GetKey(KeyCode key) { return down.Contains(key); }
-        public static bool GetKeyUp(KeyCode key) { return false; }
-        public static bool anyKeyDown { get { return down.Count > 0; } }
-        public static bool anyKey { get { return down.Count > 0; } }
 
         public static float GetAxis(string axisName)
         {
             float v;
             return axes.TryGetValue(axisName, out v) ? v : 0f;
         }
-
-        public static float GetAxisRaw(string axisName) { return GetAxis(axisName); }
-
-        public static bool GetMouseButtonDown(int button) { return down.Contains(KeyCode.Mouse0 + button); }
-        public static bool GetMouseButton(int button) { return down.Contains(KeyCode.Mouse0 + button); }
-        public static Vector3 mousePosition { get { return new Vector3(Screen.width / 2f, Screen.height / 2f, 0f); } }
-        public static int touchCount { get { return 0; } }
     }
 
     public enum LogType
     {
         Error = 0,
-        Assert = 1,
         Warning = 2,
         Log = 3,
         Exception = 4
@@ -125,22 +111,9 @@ namespace UnityEngine
         }
 
         public static void Log(object message) { Write(LogType.Log, message == null ? "Null" : message.ToString(), ""); }
-        public static void Log(object message, Object context) { Log(message); }
         public static void LogWarning(object message) { Write(LogType.Warning, message == null ? "Null" : message.ToString(), ""); }
-        public static void LogWarning(object message, Object context) { LogWarning(message); }
         public static void LogError(object message) { Write(LogType.Error, message == null ? "Null" : message.ToString(), ""); }
-        public static void LogError(object message, Object context) { LogError(message); }
         public static void LogException(Exception exception) { Write(LogType.Exception, exception.GetType().Name + ": " + exception.Message, exception.StackTrace ?? ""); }
-        public static void LogException(Exception exception, Object context) { LogException(exception); }
-        public static void LogFormat(string format, params object[] args) { Log(string.Format(format, args)); }
-        public static void LogWarningFormat(string format, params object[] args) { LogWarning(string.Format(format, args)); }
-        public static void LogErrorFormat(string format, params object[] args) { LogError(string.Format(format, args)); }
-        public static void Assert(bool condition) { if (!condition) Write(LogType.Assert, "Assertion failed", ""); }
-        public static void Assert(bool condition, object message) { if (!condition) Write(LogType.Assert, message == null ? "Assertion failed" : message.ToString(), ""); }
-        public static void DrawLine(Vector3 start, Vector3 end) { }
-        public static void DrawLine(Vector3 start, Vector3 end, Color color) { }
-        public static void DrawRay(Vector3 start, Vector3 dir) { }
-        public static bool isDebugBuild { get { return false; } }
     }
 
     public enum RuntimePlatform
@@ -150,16 +123,7 @@ namespace UnityEngine
         WindowsPlayer = 2,
         WindowsEditor = 7,
         IPhonePlayer = 8,
-        Android = 11,
-        LinuxPlayer = 13,
-        LinuxEditor = 16
-    }
-
-    public enum NetworkReachability
-    {
-        NotReachable = 0,
-        ReachableViaCarrierDataNetwork = 1,
-        ReachableViaLocalAreaNetwork = 2
+        Android = 11
     }
 
     public static class Application
@@ -176,18 +140,8 @@ namespace UnityEngine
 
         public static RuntimePlatform platform { get { return RuntimePlatform.Android; } }
         public static bool isEditor { get { return false; } }
-        public static bool isPlaying { get { return true; } }
-        public static bool isMobilePlatform { get { return true; } }
         public static string version { get; set; } = "1.0";
         public static string identifier { get; set; } = "com.standin.app";
-        public static string productName { get; set; } = "StandIn";
-        public static string companyName { get; set; } = "StandIn";
-        public static string unityVersion { get { return "2018.4.0f1"; } }
-        public static int targetFrameRate { get; set; } = -1;
-        public static bool runInBackground { get; set; }
-        public static NetworkReachability internetReachability { get { return NetworkReachability.ReachableViaLocalAreaNetwork; } }
-        public static string persistentDataPath { get { return Engine.DataPath; } }
-        public static string temporaryCachePath { get { return System.IO.Path.Combine(Engine.DataPath, "Temp"); } }
         public static string dataPath { get { return AppDomain.CurrentDomain.BaseDirectory.TrimEnd('/', '\\'); } }
         public static string streamingAssetsPath { get { return System.IO.Path.Combine(dataPath, "StreamingAssets"); } }
 
@@ -218,26 +172,13 @@ namespace UnityEngine
 
     public enum ScreenOrientation
     {
-        Unknown = 0,
-        Portrait = 1,
-        PortraitUpsideDown = 2,
-        LandscapeLeft = 3,
-        LandscapeRight = 4,
-        AutoRotation = 5,
-        Landscape = 3
+        LandscapeLeft = 3
     }
 
     public sealed class SleepTimeout
     {
         public const int NeverSleep = -1;
         public const int SystemSetting = -2;
-    }
-
-    public struct Resolution
-    {
-        public int width;
-        public int height;
-        public int refreshRate;
     }
 
     /// <summary>The screen of the stand-in Android device (1920x1080 in landscape, 420 dpi).</summary>
@@ -248,10 +189,6 @@ namespace UnityEngine
         public static float dpi { get { return 420f; } }
         public static ScreenOrientation orientation { get; set; }
         public static int sleepTimeout { get; set; }
-        public static bool fullScreen { get; set; }
-        public static bool autorotateToPortrait { get; set; }
-        public static bool autorotateToLandscapeLeft { get; set; }
-        public static Resolution currentResolution { get { return new Resolution { width = width, height = height, refreshRate = 60 }; } }
 
         static Screen() { Reset(); }
 
@@ -262,35 +199,25 @@ namespace UnityEngine
             orientation = ScreenOrientation.LandscapeLeft;
             sleepTimeout = SleepTimeout.SystemSetting;
         }
-
-        public static void SetResolution(int w, int h, bool full) { width = w; height = h; fullScreen = full; }
     }
 
     public enum DeviceType
     {
-        Unknown = 0,
-        Handheld = 1,
-        Console = 2,
-        Desktop = 3
+        Handheld = 1
     }
 
     /// <summary>The stand-in Android device: it supports compute shaders and has a gyroscope.</summary>
     public static class SystemInfo
     {
         public static string deviceModel { get { return "StandIn Android Phone"; } }
-        public static string deviceName { get { return "standin"; } }
         public static DeviceType deviceType { get { return DeviceType.Handheld; } }
         public static string deviceUniqueIdentifier { get { return "standin-device-0001"; } }
         public static string operatingSystem { get { return "Android OS 9 / API-28"; } }
         public static string processorType { get { return "ARMv8 (StandIn)"; } }
-        public static int processorCount { get { return Environment.ProcessorCount; } }
-        public static int systemMemorySize { get { return 4096; } }
         public static int graphicsDeviceID { get { return 1; } }
         public static string graphicsDeviceName { get { return "StandIn GPU"; } }
-        public static int graphicsMemorySize { get { return 1024; } }
         public static bool supportsComputeShaders { get { return true; } }
         public static bool supportsGyroscope { get { return true; } }
-        public static bool supportsAccelerometer { get { return true; } }
     }
 
     public static class Random
@@ -299,17 +226,10 @@ namespace UnityEngine
 
         public static void InitState(int seed) { rng = new System.Random(seed); }
 
-        public static float value { get { return (float)rng.NextDouble(); } }
-
         /// <summary>Min inclusive, max exclusive (or min when max is not greater).</summary>
         public static int Range(int min, int max) { return max > min ? rng.Next(min, max) : min; }
 
         /// <summary>Min and max inclusive.</summary>
         public static float Range(float min, float max) { return min + (float)rng.NextDouble() * (max - min); }
-
-        public static Vector3 insideUnitSphere
-        {
-            get { return new Vector3(Range(-1f, 1f), Range(-1f, 1f), Range(-1f, 1f)).normalized * value; }
-        }
     }
 }

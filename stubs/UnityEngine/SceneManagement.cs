@@ -1,7 +1,6 @@
 // Stand-in for UnityEngine.SceneManagement: scenes load at the end of the frame from the builder
 // the host registered under their name; additive loads, unloads and the scene events.
 using System;
-using System.Linq;
 using UnityEngine.Events;
 using UnityEngine.Hosting;
 
@@ -20,16 +19,9 @@ namespace UnityEngine.SceneManagement
         internal Scene(SceneData data) { this.data = data; }
 
         public string name { get { return data != null ? data.name : null; } }
-        public string path { get { return data != null ? "Assets/Scenes/" + data.name + ".unity" : null; } }
         public int handle { get { return data != null ? data.handle : 0; } }
         public bool isLoaded { get { return data != null && data.isLoaded; } }
-        public int buildIndex { get { return -1; } }
-        public int rootCount { get { return data != null ? data.roots.Count : 0; } }
         internal SceneData Data { get { return data; } }
-
-        public bool IsValid() { return data != null; }
-
-        public GameObject[] GetRootGameObjects() { return data != null ? data.roots.Where(g => !g.destroyed).ToArray() : new GameObject[0]; }
 
         public static bool operator ==(Scene a, Scene b) { return a.handle == b.handle; }
         public static bool operator !=(Scene a, Scene b) { return a.handle != b.handle; }
@@ -60,8 +52,6 @@ namespace UnityEngine.SceneManagement
             if (sceneUnloaded != null) sceneUnloaded(scene);
         }
 
-        public static int sceneCount { get { return Engine.LoadedScenes.Count(); } }
-
         public static Scene GetActiveScene() { return new Scene(Engine.ActiveScene); }
 
         public static bool SetActiveScene(Scene scene)
@@ -74,8 +64,6 @@ namespace UnityEngine.SceneManagement
         }
 
         public static Scene GetSceneByName(string name) { return new Scene(Engine.FindScene(name)); }
-
-        public static Scene GetSceneAt(int index) { return new Scene(Engine.LoadedScenes.ElementAt(index)); }
 
         public static void LoadScene(string sceneName) { LoadScene(sceneName, LoadSceneMode.Single); }
 
@@ -90,12 +78,6 @@ namespace UnityEngine.SceneManagement
             SceneData s = Engine.FindScene(sceneName);
             if (s == null) throw new ArgumentException("Scene to unload is invalid");
             return Engine.RequestUnload(s);
-        }
-
-        public static AsyncOperation UnloadSceneAsync(Scene scene)
-        {
-            if (!scene.isLoaded) throw new ArgumentException("Scene to unload is invalid");
-            return Engine.RequestUnload(scene.Data);
         }
     }
 }

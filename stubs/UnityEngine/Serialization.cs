@@ -206,15 +206,7 @@ namespace UnityEngine.Hosting
 
     internal static class Cloner
     {
-        internal static Transform TransformOf(Object o)
-        {
-            var g = o as GameObject;
-            if (g != null) return g.transform;
-            var c = o as Component;
-            return c != null ? c.transform : null;
-        }
-
-        internal static Object Clone(Object original, Transform parent)
+        internal static Object Clone(Object original)
         {
             var go = original as GameObject;
             var comp = original as Component;
@@ -235,7 +227,6 @@ namespace UnityEngine.Hosting
                 root.name = source.name + "(Clone)";
                 foreach (KeyValuePair<Object, Object> pair in map.ToArray())
                     if (pair.Key is Component) Serialization.CopyFields(pair.Key, pair.Value, map);
-                if (parent != null) root.transform.SetParent(parent, false);
             }
             finally { Engine.EndConstruction(); }
             return go != null ? root : map[comp];
