@@ -74,6 +74,12 @@ namespace Tests
             Assert.Equal(1f + (1f - (small.visibilityFactor - 0.01f) / 0.04f), small.durationFactor, 3);
             Assert.Equal(ProjectedArea(turned) * ViewingFactor(60f), angled.visibilityFactor, 3);
             Assert.False(Check(check, away)[0].isVisible);
+
+            // An ad on the floor under the camera: only its front row of check points is in view, not the rows behind.
+            TargetsManager.Target floor = Target("floor", new Vector3(0f, -0.5f, 0f));
+            floor.renderer.transform.rotation = Quaternion.Euler(-90f, 0f, 0f);
+            floor.renderer.transform.localScale = new Vector3(5f, 10f, 1f);
+            Assert.False(Check(check, floor)[0].isVisible);
         }
 
         [Fact]
@@ -164,6 +170,11 @@ namespace Tests
             Assert.Equal(new[] { false, true }, Check(check, far, near).Select(r => r.isVisible));
             far.renderer.transform.position = new Vector3(2f, 0f, 5f);
             Assert.Equal(new[] { true, true }, Check(check, far, near).Select(r => r.isVisible));
+            // The farther unit's check points off the screen's right edge don't reach the nearer one at its lower left.
+            far.renderer.transform.position = new Vector3(2.8f, 0f, 3f);
+            far.renderer.transform.localScale = new Vector3(2f, 2f, 1f);
+            near.renderer.transform.position = new Vector3(-1f, -0.5f, 2f);
+            Assert.Equal(new[] { true, true }, Check(check, far, near).Select(r => r.isVisible));
         }
 
         static OverlapResults Seen(float visibility, float durationFactor = 1f)
@@ -204,6 +215,20 @@ namespace Tests
             Assert.Equal((int)((0.3f * 14 + 0.5f) / 15 * 10000), (int)summary["averageFOV"]);
             Assert.Equal(5000, (int)summary["maxFOV"]);
             Assert.Equal(1, (int)summary["bounceBack"]);
+        }
+
+        [Fact]
+        public void ASegmentThatOpensWithAVisibilityCheckCountsItsTimeFromTheFirstOverlapCheck()
+        {
+            Start();
+            new GameObject("Events").AddComponent<MonoBehaviourEventsHandler>();
+            ResultsManager.Subscribe("opened");
+            Engine.Step();
+
+            Assert.True(ResultsManager.Add("opened", new VisibilityResults { visiblePointsCount = 5, grayscaleDifferenceSum = 2.5f }, 0.1f));
+            for (int i = 0; i < 5; i++) ResultsManager.Add("opened", Seen(0.3f), 0.25f);
+            Engine.Step();
+            Assert.Equal(5000, (int)Impressions().Single()["lightCondition"]);
         }
     }
 }

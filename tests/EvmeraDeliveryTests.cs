@@ -116,6 +116,24 @@ namespace Tests
         }
 
         [Fact]
+        public void AResourceOfAnotherContentTypeReleasesItsUnitsAndTheAdsAreNotAskedForAgain()
+        {
+            Server.Inventory.Single(a => a.name == "landscape-video").contentType = "Video";
+            Unit image = null, video = null;
+            LoadScene(() =>
+            {
+                image = AddUnit("Image", Ratio.Box, AdType.Image, new Vector3(0f, 0f, 2f));
+                video = AddUnit("Video", Ratio.Landscape, AdType.Video, new Vector3(0f, 3f, 6f));
+            });
+            Engine.Run(2f);
+            Assert.Equal("evmeraLandscape", Shown(video).name);
+            Assert.Equal(300, Shown(image).width);
+
+            Engine.Run(95f);
+            Assert.Single(Server.Requests("api/getAd"));
+        }
+
+        [Fact]
         public void AnImageIsDownloadedOnceForUnitsThatComeLater()
         {
             Unit first = null, second = null;

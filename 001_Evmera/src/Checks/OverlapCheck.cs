@@ -170,10 +170,9 @@ namespace Evmera.Checks
                             results[t].localPoints = localArray;
                             // The outer box is in screen pixels from the area points, the
                             // check-point box in screen pixels from the visible check points;
-                            // occluded check points were stored as zero and stretch the box to the
-                            // origin.
+                            // occluded check points, stored as zero, are left out of it.
                             boxesOuter[t] = CreateBoundingBox(screenPoints);
-                            boxesCheckPoints[t] = CreateBoundingBox(worldArray);
+                            boxesCheckPoints[t] = CreateBoundingBox(worldArray.Where(p => p != Vector3.zero).ToArray());
                             continue;
                         }
                     }
@@ -316,7 +315,7 @@ namespace Evmera.Checks
         protected virtual bool IsInViewport(Vector3 worldPosition)
         {
             Vector3 viewPortPoint = camera.WorldToViewportPoint(worldPosition);
-            return viewPortPoint.x >= 0 && viewPortPoint.x < 1 && viewPortPoint.y >= 0 && viewPortPoint.y < 1;
+            return viewPortPoint.z > 0 && viewPortPoint.x >= 0 && viewPortPoint.x < 1 && viewPortPoint.y >= 0 && viewPortPoint.y < 1;
         }
 
         protected virtual Vector2 FromLocalToTexture(Vector2 localPosition, Texture texture)

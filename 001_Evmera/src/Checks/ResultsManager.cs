@@ -310,11 +310,10 @@ namespace Evmera.Checks
 
         private static void SendImpression(string id, Results result)
         {
-            // With no blocking points the average is 0. Grayscale is divided by visiblePointsCount
-            // without a check, and visibility by overlapChecksCount, so an impression made only
-            // from visibility checks divides 0 by 0.
+            // With no blocking points or no visible points that average is 0. A segment's time
+            // counts only after an overlap check, so overlapChecksCount is never 0 here.
             var averageBlockingOpacity = result.blockingOpacityPointsCount > 0 ? result.blockingOpacitySum / result.blockingOpacityPointsCount : 0f;
-            var differenceGrayscale = result.grayscaleDifferenceSum / result.visiblePointsCount;
+            var differenceGrayscale = result.visiblePointsCount > 0 ? result.grayscaleDifferenceSum / result.visiblePointsCount : 0f;
             var visibility = result.visibilityFactor / result.overlapChecksCount;
             CommunicationManager.PostImageImpression(id, averageBlockingOpacity, visibility, differenceGrayscale);
         }
@@ -348,11 +347,15 @@ namespace Evmera.Checks
         }
 
         /// <summary>
-        /// Throws if the id was never subscribed. The segment's time is folded into the totals
+        /// Ignores ids that are not subscribed. The segment's time is folded into the totals
         /// before the summary is queued.
         /// </summary>
         public static void Unsubscribe(string id)
         {
+            if (!resultsHolder.ContainsKey(id))
+            {
+                return;
+            }
             TotalResults totalResult = totalResultsHolder[id];
             Results result = resultsHolder[id];
             totalResult.AddTotalViewedTime(result.duration);
@@ -388,13 +391,13 @@ namespace Evmera.Checks
             }
             sumResults = AddResults(sumResults, result);
             totalResults = AddResults(totalResults, result);
-            var fixedDeltaTime = Time.deltaTime;
-            // Without an overlap check, durationFactorSum/0 makes the factor NaN or infinite, so
-            // the added duration is NaN or 0.
-            var averageDurationFactor = sumResults.durationFactorSum / sumResults.overlapChecksCount;
-            sumResults.AddDuration(averageDurationFactor, duration);
-            // Uses scaled Time.deltaTime, even though AddFirstDuration names its parameter as
-            // unscaled.
+            var fixedDeltaTime = Time.unscaledDeltaTime;
+            // Time counts from the segment's first overlap check, which gives the duration factor.
+            if (sumResults.overlapChecksCount > 0)
+            {
+                var averageDurationFactor = sumResults.durationFactorSum / sumResults.overlapChecksCount;
+                sumResults.AddDuration(averageDurationFactor, duration);
+            }
             sumResults.AddFirstDuration(fixedDeltaTime);
             resultsHolder[id] = sumResults;
             totalResultsHolder[id] = totalResults;

@@ -185,9 +185,8 @@ namespace Evmera.Checks
 
 		public override string ToString()
 		{
-			// Illumination divides by visiblePointsCount with no guard, so zero visible points
-			// gives NaN or Infinity. Blocking opacity falls back to 0 when the count is zero.
-			return string.Format("visiblePointsCount: {0}, blockingOpacityPointsCount: {1}, blockingOpacitySum: {2}, grayscaleSum: {3}, illumination: {4}, blockingOpacity: {5}", visiblePointsCount, blockingOpacityPointsCount, blockingOpacitySum, grayscaleDifferenceSum, grayscaleDifferenceSum / visiblePointsCount, (blockingOpacityPointsCount > 0 ? (blockingOpacitySum / blockingOpacityPointsCount) : 0));
+			// Illumination and blocking opacity fall back to 0 when their count is zero.
+			return string.Format("visiblePointsCount: {0}, blockingOpacityPointsCount: {1}, blockingOpacitySum: {2}, grayscaleSum: {3}, illumination: {4}, blockingOpacity: {5}", visiblePointsCount, blockingOpacityPointsCount, blockingOpacitySum, grayscaleDifferenceSum, (visiblePointsCount > 0 ? (grayscaleDifferenceSum / visiblePointsCount) : 0), (blockingOpacityPointsCount > 0 ? (blockingOpacitySum / blockingOpacityPointsCount) : 0));
 		}
 	}
 }

@@ -49,12 +49,13 @@ namespace Evmera.Checks
         }
 
         /// <summary>
-        /// An unknown id gives index -1, and RemoveAt then throws. Only the first match is removed.
+        /// An unknown id is ignored. Only the first match is removed.
         /// </summary>
         public static void Unsubscribe(string id)
         {
             int index = targets.FindIndex(t => t.id == id);
-            targets.RemoveAt(index);
+            if (index >= 0)
+                targets.RemoveAt(index);
         }
 
         public static void Clear()

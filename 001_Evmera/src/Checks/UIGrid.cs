@@ -126,7 +126,8 @@ namespace Evmera.Checks
                         }
                     }
                     // When a quad is only partly behind the camera, each hidden corner is slid
-                    // along the edge to a visible neighbour until it meets the near plane, so its
+                    // along the edge to a visible neighbour (or, with no visible neighbour, along
+                    // the diagonal to the one visible corner) until it meets the near plane, so its
                     // projection is not mirrored.
                     if (behindCamera > 0 && behindCamera < 4)
                     {
@@ -146,6 +147,10 @@ namespace Evmera.Checks
                                 else if (!pointBehindCamera[nextIndex])
                                 {
                                     inFrontOfCameraPoint = worldCorners[nextIndex];
+                                }
+                                else
+                                {
+                                    inFrontOfCameraPoint = worldCorners[(j + 2) % 4];
                                 }
                                 Vector3 point1 = worldCorners[j];
                                 float x = point1.x - inFrontOfCameraPoint.x;

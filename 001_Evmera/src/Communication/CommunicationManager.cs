@@ -197,9 +197,14 @@ namespace Evmera.Communication
 
 			private void HandleResource(int resourceIndex, ResponseAd.UnitResource resource)
 			{
-				// An unknown type or contentType string throws here. A content type outside Image
-				// and Html is never handled and never counted toward completion.
+				// An unknown type string throws here. A content type outside Image and Html can't be
+				// shown, so its units leave their pending state as for a failed download.
 				AdType adType = (AdType)Enum.Parse(typeof(AdType), resource.type);
+				if (!Enum.IsDefined(typeof(ContentType), resource.contentType))
+				{
+					OnError(resourceIndex);
+					return;
+				}
 				ContentType contentType = (ContentType)Enum.Parse(typeof(ContentType), resource.contentType);
 
 				switch (contentType)

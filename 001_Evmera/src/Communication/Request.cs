@@ -82,6 +82,7 @@ namespace Evmera.Communication
 
             yield return PlatformBridge<IWebRequest>.Instance.Send(request);            
 
+            bool answered = false;
             try
             {
                 if (!request.IsError())
@@ -98,7 +99,9 @@ namespace Evmera.Communication
 
                     if (responseCallback != null)
                     {
-                        responseCallback.Invoke(JsonMapper.ToObject<W>(request.downloadHandler.text));
+                        W response = JsonMapper.ToObject<W>(request.downloadHandler.text);
+                        answered = true;
+                        responseCallback.Invoke(response);
                     }
                 }
                 else
@@ -110,7 +113,13 @@ namespace Evmera.Communication
             {
                 Debug.Log("Exception: " + e);
 
-                owner.StartCoroutine(Retry());
+                // An answered request is not sent again when its callback throws.
+                if (!answered)
+                    owner.StartCoroutine(Retry());
+            }
+            finally
+            {
+                request.Dispose();
             }
         }
 
