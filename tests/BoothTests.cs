@@ -254,6 +254,29 @@ namespace Tests
         }
 
         [Fact]
+        public void AChannelPastTheListPlaysTheTestVideoWithWorkingControls()
+        {
+            Streams("NdZ02-Qenso", Mp4(720, "https://cdn.example.com/test-720.mp4"));
+            ToMenu();
+            BoothManager.OpenBooth(FetchContent.channels.Count);
+            UntilStarted(1);
+            Assert.Equal("https://cdn.example.com/test-720.mp4", YoutubeVideo.lastURL);
+
+            UntilControls();
+            Click("PausePlay");
+            Assert.Equal("PLAY", Booth.txtPausePlay.text);
+            float paused = TimeMs;
+            Click("Forward");
+            Assert.Equal(paused + 6000f, TimeMs, 1);
+            Click("Rewind");
+            Assert.Equal(paused, TimeMs, 1);
+            Click("PausePlay");
+            Assert.Equal("PAUSE", Booth.txtPausePlay.text);
+            Click("Next");
+            Assert.Equal(1, Count("video-skip"));
+        }
+
+        [Fact]
         public void AVRAdItemLoadsTheExperienceAdThenTheMenu()
         {
             ToMenu();

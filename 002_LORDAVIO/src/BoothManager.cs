@@ -380,7 +380,7 @@ public class BoothManager : MonoBehaviour
                         if (playFavs)
                                 CxApi.Analytics.TrackEvent("video-started-fav", new Dictionary<string, object>() { {"channel", currentChannel}, {"video", _ci.url}});
                         else
-                                CxApi.Analytics.TrackEvent("video-started", new Dictionary<string, object>() { {"channel", currentChannel}, {"channel-name", FetchContent.channels[currentChannel].title}, {"video", _ci.url}});
+                                CxApi.Analytics.TrackEvent("video-started", new Dictionary<string, object>() { {"channel", currentChannel}, {"channel-name", currentChannel < FetchContent.channels.Count ? FetchContent.channels[currentChannel].title : string.Empty}, {"video", _ci.url}});
                 }
                 else
                         CxApi.Analytics.TrackEvent("video-started-search");
@@ -520,7 +520,7 @@ public class BoothManager : MonoBehaviour
                                 a = "video-skip";
                         else
                                 a = "video-completed";
-                        CxApi.Analytics.TrackEvent(a, new Dictionary<string, object>() { {"channel", currentChannel}, {"channel-name", FetchContent.channels[currentChannel].title}, {"video", _ci.url}});
+                        CxApi.Analytics.TrackEvent(a, new Dictionary<string, object>() { {"channel", currentChannel}, {"channel-name", currentChannel < FetchContent.channels.Count ? FetchContent.channels[currentChannel].title : string.Empty}, {"video", _ci.url}});
                 }
                 else if (skip)
                         CxApi.Analytics.TrackEvent("video-skip-search");
@@ -565,7 +565,7 @@ public class BoothManager : MonoBehaviour
         public void ClickRewind()
         {
                 if (!playFavs && string.IsNullOrEmpty(_videoURL))
-                        CxApi.Analytics.TrackEvent("video-rewind", new Dictionary<string, object>() { {"channel", currentChannel}, {"channel-name", FetchContent.channels[currentChannel].title}, {"video", _ci.url}});
+                        CxApi.Analytics.TrackEvent("video-rewind", new Dictionary<string, object>() { {"channel", currentChannel}, {"channel-name", currentChannel < FetchContent.channels.Count ? FetchContent.channels[currentChannel].title : string.Empty}, {"video", _ci.url}});
                 var t = _mp.Control.GetCurrentTimeMs();
                 var m = _mp.Info.GetDurationMs();
                 if (t > 0)
@@ -585,7 +585,7 @@ public class BoothManager : MonoBehaviour
         public void ClickForward()
         {
                 if (!playFavs && string.IsNullOrEmpty(_videoURL))
-                        CxApi.Analytics.TrackEvent("video-forward", new Dictionary<string, object>() { {"channel", currentChannel}, {"channel-name", FetchContent.channels[currentChannel].title}, {"video", _ci.url}});
+                        CxApi.Analytics.TrackEvent("video-forward", new Dictionary<string, object>() { {"channel", currentChannel}, {"channel-name", currentChannel < FetchContent.channels.Count ? FetchContent.channels[currentChannel].title : string.Empty}, {"video", _ci.url}});
                 var t = _mp.Control.GetCurrentTimeMs();
                 var m = _mp.Info.GetDurationMs();
                 if (t < m)
@@ -606,13 +606,13 @@ public class BoothManager : MonoBehaviour
                         if (playing)
                         {
                                 if (!playFavs && string.IsNullOrEmpty(_videoURL))
-                                        CxApi.Analytics.TrackEvent("video-resume", new Dictionary<string, object>() { {"channel", currentChannel}, {"channel-name", FetchContent.channels[currentChannel].title}, {"video", _ci.url}});
+                                        CxApi.Analytics.TrackEvent("video-resume", new Dictionary<string, object>() { {"channel", currentChannel}, {"channel-name", currentChannel < FetchContent.channels.Count ? FetchContent.channels[currentChannel].title : string.Empty}, {"video", _ci.url}});
                                 _mp.Control.Play();
                         }
                         else
                         {
                                 if (!playFavs && string.IsNullOrEmpty(_videoURL))
-                                        CxApi.Analytics.TrackEvent("video-pause", new Dictionary<string, object>() { {"channel", currentChannel}, {"channel-name", FetchContent.channels[currentChannel].title}, {"video", _ci.url}});
+                                        CxApi.Analytics.TrackEvent("video-pause", new Dictionary<string, object>() { {"channel", currentChannel}, {"channel-name", currentChannel < FetchContent.channels.Count ? FetchContent.channels[currentChannel].title : string.Empty}, {"video", _ci.url}});
                                 _mp.Control.Pause();
                         }
                         UpdateControls();
