@@ -206,19 +206,23 @@ namespace Tests
         }
 
         [Fact]
-        public void YouTubeItemsPlayTheirQualityElseFormat313For2160Else1080()
+        public void YouTubeItemsPlayTheirQualityElseFormat313For2160Else1080DecryptedIfNeeded()
         {
             VideoInfo audio = Mp4(360, "https://cdn.example.com/a-360.mp4");
             VideoInfo v720 = Mp4(720, "https://cdn.example.com/a-720.mp4");
             VideoInfo v1080 = Mp4(1080, "https://cdn.example.com/a-1080.mp4");
             var v313 = new VideoInfo { FormatCode = 313, DownloadUrl = "https://cdn.example.com/a-313.webm" };
+            VideoInfo ciphered = Mp4(720, "https://cdn.example.com/c-720.mp4");
+            ciphered.RequiresDecryption = true;
             Streams("with313", audio, v720, v1080, v313);
             Streams("without2160", audio, v720, v1080);
+            Streams("ciphered", audio, ciphered);
             ToMenu();
             var cases = new[] {
                 new { id = "coasterYT360", quality = 1080, played = "https://streams.example.com/coasterYT360/137-1080.mp4" },
                 new { id = "with313", quality = 2160, played = v313.DownloadUrl },
                 new { id = "without2160", quality = 2160, played = v1080.DownloadUrl },
+                new { id = "ciphered", quality = 720, played = ciphered.DownloadUrl },
             };
             int started = 0;
             foreach (var c in cases)
