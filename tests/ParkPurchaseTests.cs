@@ -280,6 +280,14 @@ namespace Tests
             LoadPark("airplane").bundleURL = "missing";
             Assert.True(Engine.RunUntil(() => Shown("UpdateRequired") != null, 5));
             Assert.NotNull(Shown("Failed/Text"));
+
+            // A later dependency failing fails the load too, after an earlier one has loaded.
+            Server("shared", "shared park assets", "shared.manifest", Manifest("shared park assets"), "rides", "park ride scenes", "rides.manifest", Manifest("park ride scenes"));
+            loader = LoadPark("ferris_wheel");
+            loader.bundleURL = "rides";
+            loader.bundleDependeciesURL = new[] { "shared", "missing" };
+            Assert.True(Engine.RunUntil(() => Shown("Failed/Text") != null, 5));
+            Assert.Equal("load-park", ActiveScene);
         }
     }
 }

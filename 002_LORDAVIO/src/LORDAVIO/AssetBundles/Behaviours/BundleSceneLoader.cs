@@ -248,6 +248,8 @@ namespace LORDAVIO.AssetBundles.Behaviours
 
                     yield break;
                 }
+
+                loadCount = _loadingBundle;
             }
 
             loadCount = _loadingBundle;
@@ -444,6 +446,14 @@ namespace LORDAVIO.AssetBundles.Behaviours
         //
         void TriggerFailed(string err)
         {
+            // Bundles loaded before the failure are unloaded, so a retry can load them again.
+            foreach (AssetBundle ab in _loadedAssetBundles)
+            {
+                ab.Unload(true);
+            }
+
+            _loadedAssetBundles.Clear();
+
             // The inspector event takes no message; only the C# event receives the error text.
             OnFailed.Invoke();
 
