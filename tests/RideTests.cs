@@ -161,6 +161,15 @@ namespace Tests
             float continued = Time.time;
             Assert.True(Engine.RunUntil(() => EndMenu.activeSelf, 30));
             Assert.InRange(Time.time - continued, 23f, 25f);
+
+            // Two to skip: the second skipped arrival (22 s) arms it again 20 s on, for the arrival at 46 s.
+            Open("jungleride");
+            Object.FindObjectOfType<Ride3DManager>().skipComplete = 2;
+            Assert.True(Engine.Click("NoVR"));
+            PullLever();
+            released = Time.time;
+            Assert.True(Engine.RunUntil(() => EndMenu.activeSelf, 60));
+            Assert.InRange(Time.time - released, 45f, 47f);
         }
 
         [Fact]

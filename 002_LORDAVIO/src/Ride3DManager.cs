@@ -23,6 +23,7 @@ public class Ride3DManager : MonoBehaviour
 
 
 	bool _menuActivated = false;
+	bool _menuArming = false;
 
 	public int skipComplete = 0;
 
@@ -145,7 +146,8 @@ public class Ride3DManager : MonoBehaviour
 		_menuActivated = true;
 
 		// The first skipComplete arrivals skip the menu, and the cart keeps moving. With 2, the
-		// first two arrivals skip it and the third shows it.
+		// first two arrivals skip it and the third shows it. A skip arms it again unless an
+		// arming is already under way.
 		if (skipComplete <= 0)
 		{
 			rootCompleteMenu.SetActive(true);
@@ -155,6 +157,10 @@ public class Ride3DManager : MonoBehaviour
 			cart.GetComponent<Rigidbody>().constraints = RigidbodyConstraints.FreezePosition;
 
 			CxApi.VR.EnableReticle(true);
+		}
+		else if (!_menuArming)
+		{
+			StartCoroutine(AllowMenuActivationAgainIn(20));
 		}
 
 		skipComplete--;
@@ -179,6 +185,7 @@ public class Ride3DManager : MonoBehaviour
 	/// </summary>
 	IEnumerator AllowMenuActivationAgainIn(float tm = 20f)
 	{
+		_menuArming = true;
 		CartManager cm = FindObjectOfType<CartManager>();
 		while (cm.rideHasStarted == false)
 		{
@@ -190,6 +197,7 @@ public class Ride3DManager : MonoBehaviour
 		yield return new WaitForSeconds(tm);
 
 		_menuActivated = false;
+		_menuArming = false;
 	}
 
 
