@@ -350,7 +350,7 @@ namespace Tests
         }
 
         /// <summary>Serves the online settings XML on a free local port; a null XML answers 404.</summary>
-        sealed class SettingsServer : IDisposable
+        internal sealed class SettingsServer : IDisposable
         {
             readonly HttpListener listener = new HttpListener();
             public readonly List<string> Requests = new List<string>();

@@ -99,6 +99,25 @@ namespace Tests
         }
 
         [Fact]
+        public void AnIconThatFailedToDownloadIsFetchedAgainWhenTheMenuOpensAgain()
+        {
+            using (var server = new MenuExtrasTests.SettingsServer())
+            {
+                StartApp();
+                FetchContent.channels[0].icon = server.Url + "icon.gif";
+                Engine.LoadFirstScene("menu");
+                Engine.Run(1f);
+                Sprite failed = UnityEngine.Object.FindObjectOfType<SpriteLoader>().GetComponent<UnityEngine.UI.Image>().sprite;
+
+                server.Xml = "GIF89a\u0040\0\u0020\0" + new string(' ', 14);
+                Engine.LoadFirstScene("menu");
+                Engine.Run(1f);
+                Assert.Equal(2, server.Requests.Count);
+                Assert.NotSame(failed, UnityEngine.Object.FindObjectOfType<SpriteLoader>().GetComponent<UnityEngine.UI.Image>().sprite);
+            }
+        }
+
+        [Fact]
         public void EscapeLeadsToTheExitMenuWhoseButtonsReturnOrQuit()
         {
             StartApp();
