@@ -185,6 +185,12 @@ namespace Tests
             PlayFabServer.Offline = false;
             Click("Retry");
             Assert.True(Engine.RunUntil(() => Shown("Header/Cash") == "30,000" && Shown("Error/ErrorCode") == null, 5));
+
+            // Lost once signed in: the park's first fetch fails, and the error view shows that too.
+            PlayFabServer.Offline = true;
+            SceneManager.LoadScene("mythemepark");
+            Assert.True(Engine.RunUntil(() => Shown("Error/ErrorCode") != null, 5));
+            Assert.Equal("Error code: ConnectionError", Shown("Error/ErrorCode"));
         }
 
         [Fact]

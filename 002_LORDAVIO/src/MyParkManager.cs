@@ -178,19 +178,19 @@ public class MyParkManager : MonoBehaviour {
 								OnCloudReady();
 							}
 						}, delegate(PlayFab.PlayFabError failed) {
-
+							OnCloudUpdateFailed(failed);
 						}
 					);
 				}, delegate(PlayFab.PlayFabError catError) {
-
+					OnCloudUpdateFailed(catError);
 				});
 
 			}, delegate(PlayFab.PlayFabError error) {
-				
+				OnCloudUpdateFailed(error);
 			});
 
 		}, delegate(PlayFab.PlayFabError failed) {
-			
+			OnCloudUpdateFailed(failed);
 		});
 
 	}
