@@ -272,7 +272,7 @@ namespace Tests
             Engine.Run(1f);
             Assert.Equal(1, failed);
             Assert.Contains("Billboard Placement not set", Logs);
-            Assert.True(lift.loadingOverlay.gameObject.activeSelf);
+            Assert.False(lift.loadingOverlay.gameObject.activeSelf);
             Assert.False(lift.adLabelOverlay.gameObject.activeSelf);
             Assert.False(lift.transform.Find("Providers/Anzu").gameObject.activeSelf);
             Assert.Equal(new[] { "anzu" }, Impressions);

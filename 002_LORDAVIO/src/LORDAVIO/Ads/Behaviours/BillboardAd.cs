@@ -66,8 +66,10 @@ namespace LORDAVIO.Ads.Behaviours
                     loadingOverlay.gameObject.SetActive(true);
                 string providerName = string.Empty;
                 // An empty placement tag fails before any provider is initialised, and the loading
-                // overlay stays active.
+                // overlay is turned off again.
                 if (string.IsNullOrEmpty(this.placementTag)) {
+                    if (loadingOverlay)
+                        loadingOverlay.gameObject.SetActive(false);
                     Debug.LogError("Billboard Placement not set");
                     OnAdFailed.Invoke();
                     yield break;
