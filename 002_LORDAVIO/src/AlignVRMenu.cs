@@ -18,8 +18,8 @@ public class AlignVRMenu : MonoBehaviour {
 	void Update () {
 		transform.rotation = alignWith.rotation;
         // TransformDirection rotates the offset only, so this is a point 0.4 units along the
-        // camera's up axis from the world origin.
-        Vector3 controlPos = alignWith.transform.TransformDirection(0,0.4f,0);
+        // camera's up axis from the camera.
+        Vector3 controlPos = alignWith.position + alignWith.transform.TransformDirection(0,0.4f,0);
         transform.position = controlPos;
 	}
 }
