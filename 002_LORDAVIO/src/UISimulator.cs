@@ -92,7 +92,7 @@ public class UISimulator : MonoBehaviour
 
     private void UpdateCalc()
     {
-        if (_timer != null && _timer.IsCompleted())
+        if (_timer != null && _timer.IsCompleted() && !rootSaving.activeSelf)
         {
             OnDayCompleted();
         }
