@@ -30,9 +30,9 @@ namespace LORDAVIO.Ads.API
             }
             if(_admobBanner == null) {
                 // Banner size is a square one third of the screen width, converted from pixels to
-                // density-independent units (160 dpi baseline); e.g. 1080 px wide at 480 dpi gives
-                // 360 px, scale 3, so a 120x120 ad.
-                float densityScale = Screen.dpi / 160f;
+                // density-independent units (160 dpi baseline, also taken for an unknown dpi of 0);
+                // e.g. 1080 px wide at 480 dpi gives 360 px, scale 3, so a 120x120 ad.
+                float densityScale = Screen.dpi > 0 ? Screen.dpi / 160f : 1f;
                 int width = Screen.width / 3;
 
                 int height = width;
