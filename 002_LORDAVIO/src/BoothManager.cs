@@ -302,6 +302,14 @@ public class BoothManager : MonoBehaviour
                 return true;
         }
 
+        /// <summary>
+        /// Empty when the channel index is outside the fetched list.
+        /// </summary>
+        private string GetChannelTitle()
+        {
+                return currentChannel < FetchContent.channels.Count ? FetchContent.channels[currentChannel].title : string.Empty;
+        }
+
         private int GetStartOrientation()
         {
                 var orientation = 180;
@@ -380,7 +388,7 @@ public class BoothManager : MonoBehaviour
                         if (playFavs)
                                 CxApi.Analytics.TrackEvent("video-started-fav", new Dictionary<string, object>() { {"channel", currentChannel}, {"video", _ci.url}});
                         else
-                                CxApi.Analytics.TrackEvent("video-started", new Dictionary<string, object>() { {"channel", currentChannel}, {"channel-name", currentChannel < FetchContent.channels.Count ? FetchContent.channels[currentChannel].title : string.Empty}, {"video", _ci.url}});
+                                CxApi.Analytics.TrackEvent("video-started", new Dictionary<string, object>() { {"channel", currentChannel}, {"channel-name", GetChannelTitle()}, {"video", _ci.url}});
                 }
                 else
                         CxApi.Analytics.TrackEvent("video-started-search");
@@ -520,7 +528,7 @@ public class BoothManager : MonoBehaviour
                                 a = "video-skip";
                         else
                                 a = "video-completed";
-                        CxApi.Analytics.TrackEvent(a, new Dictionary<string, object>() { {"channel", currentChannel}, {"channel-name", currentChannel < FetchContent.channels.Count ? FetchContent.channels[currentChannel].title : string.Empty}, {"video", _ci.url}});
+                        CxApi.Analytics.TrackEvent(a, new Dictionary<string, object>() { {"channel", currentChannel}, {"channel-name", GetChannelTitle()}, {"video", _ci.url}});
                 }
                 else if (skip)
                         CxApi.Analytics.TrackEvent("video-skip-search");
@@ -565,7 +573,7 @@ public class BoothManager : MonoBehaviour
         public void ClickRewind()
         {
                 if (!playFavs && string.IsNullOrEmpty(_videoURL))
-                        CxApi.Analytics.TrackEvent("video-rewind", new Dictionary<string, object>() { {"channel", currentChannel}, {"channel-name", currentChannel < FetchContent.channels.Count ? FetchContent.channels[currentChannel].title : string.Empty}, {"video", _ci.url}});
+                        CxApi.Analytics.TrackEvent("video-rewind", new Dictionary<string, object>() { {"channel", currentChannel}, {"channel-name", GetChannelTitle()}, {"video", _ci.url}});
                 var t = _mp.Control.GetCurrentTimeMs();
                 var m = _mp.Info.GetDurationMs();
                 if (t > 0)
@@ -585,7 +593,7 @@ public class BoothManager : MonoBehaviour
         public void ClickForward()
         {
                 if (!playFavs && string.IsNullOrEmpty(_videoURL))
-                        CxApi.Analytics.TrackEvent("video-forward", new Dictionary<string, object>() { {"channel", currentChannel}, {"channel-name", currentChannel < FetchContent.channels.Count ? FetchContent.channels[currentChannel].title : string.Empty}, {"video", _ci.url}});
+                        CxApi.Analytics.TrackEvent("video-forward", new Dictionary<string, object>() { {"channel", currentChannel}, {"channel-name", GetChannelTitle()}, {"video", _ci.url}});
                 var t = _mp.Control.GetCurrentTimeMs();
                 var m = _mp.Info.GetDurationMs();
                 if (t < m)
@@ -606,13 +614,13 @@ public class BoothManager : MonoBehaviour
                         if (playing)
                         {
                                 if (!playFavs && string.IsNullOrEmpty(_videoURL))
-                                        CxApi.Analytics.TrackEvent("video-resume", new Dictionary<string, object>() { {"channel", currentChannel}, {"channel-name", currentChannel < FetchContent.channels.Count ? FetchContent.channels[currentChannel].title : string.Empty}, {"video", _ci.url}});
+                                        CxApi.Analytics.TrackEvent("video-resume", new Dictionary<string, object>() { {"channel", currentChannel}, {"channel-name", GetChannelTitle()}, {"video", _ci.url}});
                                 _mp.Control.Play();
                         }
                         else
                         {
                                 if (!playFavs && string.IsNullOrEmpty(_videoURL))
-                                        CxApi.Analytics.TrackEvent("video-pause", new Dictionary<string, object>() { {"channel", currentChannel}, {"channel-name", currentChannel < FetchContent.channels.Count ? FetchContent.channels[currentChannel].title : string.Empty}, {"video", _ci.url}});
+                                        CxApi.Analytics.TrackEvent("video-pause", new Dictionary<string, object>() { {"channel", currentChannel}, {"channel-name", GetChannelTitle()}, {"video", _ci.url}});
                                 _mp.Control.Pause();
                         }
                         UpdateControls();
